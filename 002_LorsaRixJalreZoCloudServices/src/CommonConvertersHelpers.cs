@@ -1,0 +1,27 @@
+using System.IO;
+using MimeKit;
+
+namespace LorsaRix.JalreZoCloudServices
+{
+    public static partial class CommonConverters
+    {
+        /// <summary>
+        /// Reads the whole file into memory, so missing files throw here. When no id is given, a
+        /// new message-id becomes the ContentId.
+        /// </summary>
+        internal static Microsoft.Graph.FileAttachment CreateAttachmentItem(string path, string id)
+        {
+            byte[] bytes = System.IO.File.ReadAllBytes(path);
+            string mtype = MimeTypes.GetMimeType(path);
+            var retVal = new Microsoft.Graph.FileAttachment
+            {
+                ODataType = "#microsoft.graph.fileAttachment",
+                ContentBytes = bytes,
+                ContentType = mtype,
+                ContentId = id ?? MimeKit.Utils.MimeUtils.GenerateMessageId(),
+                Name = System.IO.Path.GetFileName(path)
+            };
+            return retVal;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace System.Runtime.CompilerServices
+{
+    internal sealed class IsReadOnlyAttribute : Attribute
+    {
+        public IsReadOnlyAttribute() { }
+    }
+}

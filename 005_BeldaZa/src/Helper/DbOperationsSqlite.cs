@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Data;
+using System.Data.SQLite;
+using LorsaRix.MelveRio;
+using AlviMex;
+
+namespace BeldaZa.Helper
+{
+    public class DbOperationsSqlite : DbOperationsSqliteCommon
+    {
+        public DbOperationsSqlite(string connectionString) : base(connectionString)
+        {
+        }
+        public DbOperationsSqlite(string path, bool readOnly = false, string password = "") : this(BuildConnectionString(path, readOnly, password))
+        {
+        }
+
+        public override void Connect()
+        {
+            connection = new SQLiteConnection(connectionString);
+            connection.Open();
+        }
+
+        /// <summary>
+        /// Null parameter values become DBNull.Value, so they are sent as SQL NULL rather than left
+        /// unset.
+        /// </summary>
+        protected override IDbCommand CreateCommandSpecific(string query, Dictionary<string, object> parameters = null)
+        {
+            IDbCommand cmd = connection.CreateCommand();
+            cmd.CommandText = query;
+            if (parameters != null && parameters.Count > 0)
+                foreach (var p in parameters)
+                    cmd.Parameters.Add(new SQLiteParameter(p.Key, p.Value ?? DBNull.Value));
+            return cmd;
+        }
+
+        public override void ChangePassword(string newPass)
+        {
+            ((SQLiteConnection)connection).ChangePassword(newPass);
+        }
+
+        /// <summary>
+        /// An empty or null path opens a fresh in-memory database that is lost when the connection
+        /// closes.
+        /// </summary>
+        public static string BuildConnectionString(string database, bool readOnly = false, string password = "")
+        {
+            StringBuilder sb = new StringBuilder();
+            if (string.IsNullOrEmpty(database))
+                sb.Append("Data Source=:memory:; Version=3; New=True;");
+            else
+            {
+                // A bare name gets ".sqlite", so "data" becomes "data.sqlite"; "data.db" is kept
+                // as is.
+                if (!Path.HasExtension(database))
+                {
+                    database += ".sqlite";
+                }
+                sb.AppendFormat("Data Source={0}; Version=3;", database);
+            }
+            // The password is appended unescaped, so a value containing ';' would split the
+            // connection string.
+            if (!string.IsNullOrEmpty(password))
+                sb.AppendFormat(" Password={0};", password);
+            if (readOnly)
+                sb.Append(" Read Only=True;");
+            // Foreign keys are always switched on, because SQLite leaves them off per connection
+            // by default.
+            sb.Append(" Foreign Keys=True;");
+            return sb.ToString();
+        }
+
+        public static void CreateDB(string database)
+        {
+            SQLiteConnection.CreateFile(database);
+        }
+    }
+}

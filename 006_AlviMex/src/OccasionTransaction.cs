@@ -1,0 +1,8 @@
+namespace AlviMex
+{
+    public class OccasionTransaction
+    {
+        public long OccasionId { get; set; }
+        public long TransactionId { get; set; }
+    }
+}
