@@ -560,5 +560,42 @@ namespace LorsaRix.MelveRio
         }
         #endregion
         #endregion
+    
+
+        #region RSA
+        static readonly string[] rsaXmlNames = { "Modulus", "Exponent", "P", "Q", "DP", "DQ", "InverseQ", "D" };
+
+        /// <summary>
+        /// Exports the public key as a "BEGIN PUBLIC KEY" PEM block
+        /// </summary>
+        public static string ExportPublicKeyAsPEM(this System.Security.Cryptography.RSA rsa) => rsa.ExportSubjectPublicKeyInfoPem();
+
+        /// <summary>
+        /// Exports the full key pair as &lt;RSAKeyValue&gt; XML (fallback of ToXmlString(true))
+        /// </summary>
+        public static string ToXmlString2(this System.Security.Cryptography.RSA rsa)
+        {
+            var p = rsa.ExportParameters(true);
+            byte[][] parts = { p.Modulus, p.Exponent, p.P, p.Q, p.DP, p.DQ, p.InverseQ, p.D };
+            var sb = new StringBuilder("<RSAKeyValue>");
+            for (int i = 0; i < parts.Length; i++)
+                sb.Append($"<{rsaXmlNames[i]}>{Convert.ToBase64String(parts[i])}</{rsaXmlNames[i]}>");
+            return sb.Append("</RSAKeyValue>").ToString();
+        }
+
+        /// <summary>
+        /// Imports a public or full key pair from &lt;RSAKeyValue&gt; XML (fallback of FromXmlString)
+        /// </summary>
+        public static void FromXmlString2(this System.Security.Cryptography.RSA rsa, string xml)
+        {
+            var root = System.Xml.Linq.XElement.Parse(xml);
+            byte[] Part(string name) => root.Element(name) is System.Xml.Linq.XElement e ? Convert.FromBase64String(e.Value) : null;
+            rsa.ImportParameters(new System.Security.Cryptography.RSAParameters
+            {
+                Modulus = Part("Modulus"), Exponent = Part("Exponent"), P = Part("P"), Q = Part("Q"),
+                DP = Part("DP"), DQ = Part("DQ"), InverseQ = Part("InverseQ"), D = Part("D")
+            });
+        }
+        #endregion
     }
 }

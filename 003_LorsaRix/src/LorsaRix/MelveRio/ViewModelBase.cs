@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -22,6 +23,11 @@ namespace LorsaRix.MelveRio
     protected bool Set<T>(T value, RelayCommandBase cmd, EqualityChecker<T> equalityChecker = null, [CallerMemberName] string propertyName = null)
     {
       return Set(value, new[] { cmd }, equalityChecker, propertyName);
+    }
+
+    protected bool Set<T>(T value, RelayCommandBase cmd1, RelayCommandBase cmd2, RelayCommandBase cmd3 = null, RelayCommandBase cmd4 = null, [CallerMemberName] string propertyName = null)
+    {
+      return Set(value, new[] { cmd1, cmd2, cmd3, cmd4 }.Where(x => x != null), null, propertyName);
     }
 
     protected bool Set<T>(T value, IEnumerable<RelayCommandBase> cmds, EqualityChecker<T> equalityChecker = null, [CallerMemberName] string propertyName = null)
