@@ -259,7 +259,7 @@ namespace LorsaRix.MelveRio
 			using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
 			{
 				buffer = new byte[memoryStream.Length];
-				cryptoStream.Read(buffer, 0, buffer.Length);
+				cryptoStream.ReadAtLeast(buffer, buffer.Length, false);
 			}
 			var retVal = Encoding.UTF8.GetString(buffer);
 			int index = retVal.IndexOf('\0');

@@ -135,7 +135,7 @@ namespace LorsaRix.MelveRio
         using (CryptoStream encStream = new CryptoStream(asd, des.CreateDecryptor(key, iv), CryptoStreamMode.Read))
         {
           byte[] ms = new byte[asd.Length];
-          encStream.Read(ms, 0, ms.Length);
+          encStream.ReadAtLeast(ms, ms.Length, false);
           string teszt = Encoding.UTF8.GetString(ms);
           int end = teszt.IndexOf('\0');
           teszt = teszt.Substring(0, end);
