@@ -60,5 +60,15 @@ namespace LorsaRix.JalreZoCloudServices {
         /// The event occurs every year using Gauss algorithm to calculate the Orthodox Easter holiday.
         /// </summary>
         OrthodoxEaster = 10,
+
+        /// <summary>
+        /// A rule that fits none of the kinds above.
+        /// </summary>
+        CustomFrequency = 11,
+
+        /// <summary>
+        /// Several recurrence lines, such as a rule with excluded dates.
+        /// </summary>
+        MultipleItems = 12,
     }
 }

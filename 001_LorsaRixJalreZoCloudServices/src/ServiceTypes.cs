@@ -14,6 +14,7 @@ namespace LorsaRix.JalreZoCloudServices {
         /// </summary>
         Contacts = 0x2,
         Drive = 0x4,
+        Files = Drive,
         /// <summary>
         /// Email and SendEmail are separate bits, so one can be selected without the other.
         /// </summary>

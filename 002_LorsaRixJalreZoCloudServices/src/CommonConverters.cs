@@ -666,7 +666,7 @@ namespace LorsaRix.JalreZoCloudServices
             ge.Recurrence = null;
             // Custom and multi-item recurrences have no single rule string, so they are not
             // written and the event is sent as non-repeating.
-            if (ce.Frequency.Recurrence != RecurrenceType.None && ce.Frequency.Recurrence != RecurrenceType.CustomFrequency &&
+            if (ce.Frequency.Recurrence != RecurrenceType.OneTime && ce.Frequency.Recurrence != RecurrenceType.CustomFrequency &&
                 ce.Frequency.Recurrence != RecurrenceType.MultipleItems)
             {
                 var rParser = new CalendarRecurrenceParser();

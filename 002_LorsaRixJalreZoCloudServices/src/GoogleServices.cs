@@ -64,11 +64,11 @@ namespace LorsaRix.JalreZoCloudServices
                 scopes.Add(DriveService.Scope.Drive);
                 scopes.Add(DriveService.Scope.DriveMetadata);
             }
-            if (IsServiceIncluded(ServiceTypes.Mail))
+            if (IsServiceIncluded(ServiceTypes.Email))
             {
                 scopes.Add(GmailService.Scope.MailGoogleCom);
             }
-            if (IsServiceIncluded(ServiceTypes.Email))
+            if (IsServiceIncluded(ServiceTypes.SendEmail))
             {
                 scopes.Add(GmailService.Scope.GmailSend);
             }

@@ -279,9 +279,8 @@ namespace LorsaRix.JalreZoCloudServices
             }
             catch (ServiceException x)
             {
-                // Here the error code is compared as a literal string, unlike the ItemNotFound
-                // checks used elsewhere.
-                if (x.Error.Code == "NotFound")
+                // A missing item maps to null; any other Graph error propagates.
+                if (x.IsMatch(GraphErrorCode.ItemNotFound.ToString()))
                     return null;
                 throw;
             }
@@ -307,7 +306,7 @@ namespace LorsaRix.JalreZoCloudServices
             }
             catch (ServiceException x)
             {
-                if (x.Error.Code == "NotFound")
+                if (x.IsMatch(GraphErrorCode.ItemNotFound.ToString()))
                     return null;
                 throw;
             }
@@ -335,6 +334,7 @@ namespace LorsaRix.JalreZoCloudServices
             // Examples: "a" makes "a" at the root, "/a" makes "a" at the root, "x/a" makes "a"
             // inside "x", and "a/" makes "a" at the root. "/" alone leaves the name empty and is
             // rejected.
+            path = path?.Trim('/', '\\');
             if (String.IsNullOrEmpty(path))
                 throw new ArgumentException("path can not be empty");
 

@@ -292,7 +292,7 @@ namespace AlviMex
         /// all nulls when nothing matches.
         /// </summary>
         public async Task<(string file, string descr, DateTime date)> DownloadLatestFileAsync(string pattern, string dir,
-            string password, bool? ownFile)
+            string password, bool? ownFile = null)
         {
             var remote = await service.GetFolderInfo(remoteDir);
             if (remote == null) return (null, null, DateTime.MinValue);

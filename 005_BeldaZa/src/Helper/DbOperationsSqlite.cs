@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Data;
-using System.Data.SQLite;
+using Microsoft.Data.Sqlite;
 using LorsaRix.MelveRio;
 using AlviMex;
 
@@ -21,7 +21,7 @@ namespace BeldaZa.Helper
 
         public override void Connect()
         {
-            connection = new SQLiteConnection(connectionString);
+            connection = new SqliteConnection(connectionString);
             connection.Open();
         }
 
@@ -35,13 +35,15 @@ namespace BeldaZa.Helper
             cmd.CommandText = query;
             if (parameters != null && parameters.Count > 0)
                 foreach (var p in parameters)
-                    cmd.Parameters.Add(new SQLiteParameter(p.Key, p.Value ?? DBNull.Value));
+                    cmd.Parameters.Add(new SqliteParameter(p.Key, p.Value ?? DBNull.Value));
             return cmd;
         }
 
         public override void ChangePassword(string newPass)
         {
-            ((SQLiteConnection)connection).ChangePassword(newPass);
+            // SQLite3 Multiple Ciphers: rekey encrypts, re-encrypts, or with '' decrypts the file.
+            using (var cmd = CreateCommand($"PRAGMA rekey='{(newPass ?? "").Replace("'", "''")}'"))
+                cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -52,7 +54,7 @@ namespace BeldaZa.Helper
         {
             StringBuilder sb = new StringBuilder();
             if (string.IsNullOrEmpty(database))
-                sb.Append("Data Source=:memory:; Version=3; New=True;");
+                sb.Append("Data Source=:memory:;");
             else
             {
                 // A bare name gets ".sqlite", so "data" becomes "data.sqlite"; "data.db" is kept
@@ -61,23 +63,24 @@ namespace BeldaZa.Helper
                 {
                     database += ".sqlite";
                 }
-                sb.AppendFormat("Data Source={0}; Version=3;", database);
+                sb.AppendFormat("Data Source={0};", database);
             }
             // The password is appended unescaped, so a value containing ';' would split the
             // connection string.
             if (!string.IsNullOrEmpty(password))
                 sb.AppendFormat(" Password={0};", password);
             if (readOnly)
-                sb.Append(" Read Only=True;");
+                sb.Append(" Mode=ReadOnly;");
             // Foreign keys are always switched on, because SQLite leaves them off per connection
             // by default.
-            sb.Append(" Foreign Keys=True;");
+            // No pooling: a pooled connection would keep the file open and outlive a rekey.
+            sb.Append(" Foreign Keys=True; Pooling=False;");
             return sb.ToString();
         }
 
         public static void CreateDB(string database)
         {
-            SQLiteConnection.CreateFile(database);
+            File.Create(database).Dispose();
         }
     }
 }

@@ -1,7 +1,6 @@
 using LorsaRix.MelveRio;
 using BeldaZa.Dialogs;
 using AlviMex;
-using AlviMex.Operations;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Collections.Generic;

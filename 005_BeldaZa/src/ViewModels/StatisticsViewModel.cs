@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LorsaRix.MelveRio;
 using AlviMex;
-using AlviMex.Operations;
 
 namespace BeldaZa.ViewModels
 {
