@@ -73,4 +73,16 @@ namespace BeldaZa.Annotations
         /// </summary>
         UpdatedContent = ModifyExistingContent | 4
     }
+
+    /// <summary>The value of the marked element could be null sometimes.</summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>The value of the marked element could never be null.</summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
 }

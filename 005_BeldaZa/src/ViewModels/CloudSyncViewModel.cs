@@ -22,7 +22,7 @@ namespace BeldaZa.ViewModels
 		/// Created lazily and cached; clearing the field when the drive choice changes makes the
 		/// next access build a client for the other provider.
 		/// </summary>
-		CloudOperations CloudOperations => _cloudOperations ??= new CloudOperations(Settings.Default.UseOneDrive ? CloudType.OneDrive : CloudType.GoogleDrive, App.Operations.DbGuid, AppInfo.GetInstance().AppGuid ?? Guid.Empty);
+		CloudOperations CloudOperations => _cloudOperations ??= new CloudOperations(Settings.Default.UseOneDrive ? CloudType.Microsoft : CloudType.Google, App.Operations.DbGuid, AppInfo.GetInstance().AppGuid ?? Guid.Empty);
 
 		public bool UseOneDrive
 		{
@@ -69,7 +69,7 @@ namespace BeldaZa.ViewModels
 			{
 				// CloudBackupsToKeep is passed through as the number of database backups to keep
 				// in the cloud.
-				ItemInfo fileInfo = await CloudOperations.UploadAsync(App.DbPath, App.DbPassword, Settings.Default.CloudBackupsToKeep);
+				CommonFileInfo fileInfo = await CloudOperations.UploadAsync(App.DbPath, App.DbPassword, Settings.Default.CloudBackupsToKeep);
 				MsgBox.Info($"'{fileInfo.Path}' uploaded");
 			}
 			catch (Exception xcp)

@@ -45,6 +45,11 @@ namespace BeldaZa.Views
 			}
 		}
 
+		private void CloseButton_OnClick(object sender, RoutedEventArgs e)
+		{
+			MainWindow.CloseDocumentWindow(this);
+		}
+
 		/// <summary>
 		/// Sets the default category for new item
 		/// </summary>

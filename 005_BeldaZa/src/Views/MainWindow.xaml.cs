@@ -158,11 +158,12 @@ namespace BeldaZa.Views
             {
                 // Only windows in Document state are marked open here. Docked or floating children
                 // leave their stored placement as it was.
-                if (item is DescribedWindow w && DockingManager.GetState(w) == DockState.Document)
+                // Windows the restore cannot rebuild (no parameterless constructor) are not saved as open.
+                if (item is DescribedWindow w && DockingManager.GetState(w) == DockState.Document && w.GetType().GetConstructor(Type.EmptyTypes) != null)
                 {
                     Settings.Default.WindowPlacements.Set(w.TypeName,
                         DocumentContainer.GetMDIBounds(w),
-                        isOpen: true);
+                        open: true);
                 }
             }
 
@@ -218,7 +219,7 @@ namespace BeldaZa.Views
             DescribedWindow describedWindow = w as DescribedWindow;
             if (describedWindow != null)
             {
-                Settings.Default.WindowPlacements.Set(describedWindow.TypeName, DocumentContainer.GetMDIBounds(w), isOpen: false);
+                Settings.Default.WindowPlacements.Set(describedWindow.TypeName, DocumentContainer.GetMDIBounds(w), open: false);
             }
             else
             {
@@ -374,10 +375,10 @@ namespace BeldaZa.Views
                 SupportEmail = "support@northwind.example",
                 WebSite = "http://www.northwind.example",
                 LicenseStatus = WpfApp1.LicenseManager.GetLicenseInfo()
-            }) { Owner = sender as Window };
+            }) { Owner = this };
             a.ShowDialog();
 
-            WpfApp1.LicenseManager.Register(sender as Window);
+            WpfApp1.LicenseManager.Register(this);
         }
 
         private void ResetWindowLayout_OnClick(object sender, RoutedEventArgs e)
