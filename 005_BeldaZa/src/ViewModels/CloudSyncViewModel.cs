@@ -99,6 +99,12 @@ namespace BeldaZa.ViewModels
 					{
 						tmpDir = ExtensionMethods.CreateTempDir();
 						(string tmpFile, _, DateTime modifiedTime) = await CloudOperations.DownloadLatestFileAsync("BeldaZa8\\-(\\w+)\\-(\\d{14})\\.db\\.zem$", tmpDir, App.DbPassword);
+						if (tmpFile == null)
+						{
+							MsgBox.Warning("No suitable file found");
+							return;
+						}
+
 						// An existing target file is deleted first, because File.Move fails when
 						// the destination exists.
 						if (System.IO.File.Exists(sfd.FileName))

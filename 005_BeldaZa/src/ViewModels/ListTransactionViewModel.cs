@@ -96,9 +96,9 @@ namespace BeldaZa.ViewModels
         public ObservableCollection<object> SelectedTransactions
         {
             get { return Get<ObservableCollection<object>>(); }
-            // The edit and delete commands are passed here so their can-execute state is raised
-            // again when the selection changes.
-            set { Set(value, EditTransactionsCommand, DeleteTransactionsCommand); }
+            // The sum, edit and delete commands are passed here so their can-execute state is
+            // raised again when the selection changes.
+            set { Set(value, EditTransactionsCommand, DeleteTransactionsCommand, SumTransactionsCommand); }
         }
 
         public RelayCommand SumTransactionsCommand => Get(SumTransactions, () => SelectedTransactions?.Count > 0);

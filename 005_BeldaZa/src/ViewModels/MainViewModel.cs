@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
@@ -9,20 +10,25 @@ using AlviMex;
 using BeldaZa.Helper;
 using BeldaZa.Properties;
 using LorsaRix.JalreZoCloudServices;
+using LorsaRix.JalreZoWpfLib;
 using LorsaRix.MelveRio;
 
 namespace BeldaZa.ViewModels
 {
     /// <summary>
     /// DataContext of the main window and of the windows that inherit it: the current balances and
-    /// the day's movements, the categories, the evaluator and the database jobs (compact, password,
-    /// upload on exit).
+    /// the day's movements, adding transactions, loans, the definition lists, the docks, the
+    /// evaluator and the database jobs (verify funds, compact, password, upload on exit).
     /// </summary>
     class MainViewModel : ViewModelBase
     {
         public MainViewModel()
         {
             LoadStatus();
+            Triggers.FundChangedEvent += a => LoadStatus();
+            Triggers.AccountChangedEvent += a => { LoadStatus(); NotifyPropertyChanged(nameof(TransactionAccountList)); };
+            Triggers.ItemChangedEvent += a => NotifyPropertyChanged(nameof(ItemNames));
+            Triggers.LoanChangedEvent += a => NotifyPropertyChanged(nameof(LoanList));
         }
 
         #region Current status
@@ -36,6 +42,10 @@ namespace BeldaZa.ViewModels
         /// </summary>
         public ObservableCollection<RecentEntry> RecentEntryList { get; } = new ObservableCollection<RecentEntry>();
 
+        /// <summary>
+        /// The shown day (the calendar's selection): the day's movements and the date of a new
+        /// transaction or loan payment.
+        /// </summary>
         public DateTime RecentDate
         {
             get => Get(DateTime.Today);
@@ -64,23 +74,188 @@ namespace BeldaZa.ViewModels
             App.Operations.UpdateFunds(date, fromAccount, fromValue, toAccount, toValue);
             LoadStatus();
         }
-        #endregion
-
-        #region Definitions
-        private ValidatingChangeTrackerList<ValidatedCategoryView> _categoryList;
-
-        public ValidatingChangeTrackerList<ValidatedCategoryView> CategoryList => _categoryList ??= App.Operations.GetCategoryViewList();
 
         /// <summary>
-        /// An item can be deleted when no transaction uses it (a new row always can).
+        /// Tells, per active account, where a balance is not the previous one less the day's
+        /// output plus its input.
         /// </summary>
-        public bool CanBeDeleted(ValidatedItemView item)
+        public RelayCommand VerifyFundsCommand => Get(VerifyFunds);
+
+        void VerifyFunds()
         {
-            return item.Id == 0 || !App.Operations.IsItemUsed(item.Id);
+            var wrong = new List<string>();
+            DateTime oldest = App.Operations.GetOldestTransactionDate();
+            foreach (AccountWithValue a in App.Operations.AccountCache.Where(x => !x.IsSpecial && x.IsActive).OrderBy(x => x.Name))
+            {
+                decimal previous = 0;
+                foreach (FundsView f in App.Operations.GetFundsViewList(a.Id, null, oldest, DateTime.Today))
+                {
+                    if (f.Available != previous - f.Output + f.Input)
+                    {
+                        wrong.Add($"{a.Name} ({f.Date:d})");
+                        break;
+                    }
+                    previous = f.Available;
+                }
+            }
+            if (wrong.Count == 0)
+                Alerts.Info("All funds are correct");
+            else
+                Alerts.Warning("Funds differ from their transactions: " + string.Join(", ", wrong));
         }
         #endregion
 
+        #region Add transaction
+        /// <summary>
+        /// Item names for a new transaction; the loan item is left to the loan payments.
+        /// </summary>
+        public List<string> ItemNames => App.Operations.ItemCache.Keys.Where(x => x != "*Loan").OrderBy(x => x).ToList();
+
+        /// <summary>
+        /// Active accounts, the special one (money coming from or going out of the user's hands)
+        /// included.
+        /// </summary>
+        public List<AccountWithValue> TransactionAccountList => App.Operations.AccountCache.Where(x => x.IsActive).OrderBy(x => x.Name).ToList();
+
+        public string Item { get => Get(""); set => Set(value, AddTransactionCommand); }
+
+        public string FromAccount { get => Get<string>(); set => Set(value, AddTransactionCommand); }
+
+        public string ToAccount { get => Get<string>(); set => Set(value, AddTransactionCommand); }
+
+        public decimal FromValue { get => Get(0m); set => Set(value); }
+
+        public decimal ToValue { get => Get(0m); set => Set(value); }
+
+        public string Comment { get => Get(""); set => Set(value); }
+
+        /// <summary>
+        /// Adds the transaction on RecentDate and moves the balances. Between accounts of one
+        /// currency a value left at 0 takes the other one.
+        /// </summary>
+        public RelayCommand AddTransactionCommand => Get(AddTransaction, () => !string.IsNullOrEmpty(Item) && FromAccount != null && ToAccount != null && FromAccount != ToAccount);
+
+        void AddTransaction()
+        {
+            try
+            {
+                AccountWithValue from = App.Operations.AccountCache.Single(x => x.Name == FromAccount), to = App.Operations.AccountCache.Single(x => x.Name == ToAccount);
+                decimal fv = FromValue == 0 && from.Currency == to.Currency ? ToValue : FromValue;
+                decimal tv = ToValue == 0 && from.Currency == to.Currency ? FromValue : ToValue;
+                // The special account's side is not stored, so a real account's side needs a value.
+                if (!App.Operations.ItemCache.TryGetValue(Item, out var item) || fv < 0 || tv < 0 || (from.IsSpecial ? 0 : fv) + (to.IsSpecial ? 0 : tv) == 0)
+                {
+                    Alerts.Warning($"A known item and a positive value of a real account are needed ('{Item}')", true);
+                    return;
+                }
+                App.Operations.AddTransaction(new Transaction { Date = RecentDate, ItemId = item.Id, FromAccountId = from.Id, FromValue = fv, ToAccountId = to.Id, ToValue = tv, Comment = Comment });
+                RefreshCurrentStatus(RecentDate, FromAccount, fv, ToAccount, tv);
+                FromValue = ToValue = 0;
+                Comment = "";
+            }
+            catch (Exception xcp)
+            {
+                Alerts.Error(xcp);
+            }
+        }
+        #endregion
+
+        #region Definitions
+        private ValidatingChangeTrackerList<ValidatedItemView> _itemList;
+        private ValidatingChangeTrackerList<ValidatedCategoryView> _categoryList;
+        private ValidatingChangeTrackerList<ValidatedClassView> _classList;
+        private ValidatingChangeTrackerList<ValidatedAccountView> _accountList;
+
+        /// <summary>
+        /// The editable lists of the definition windows, read when first shown and again after a
+        /// save or cancel.
+        /// </summary>
+        public ValidatingChangeTrackerList<ValidatedItemView> ItemList => _itemList ??= Track<ValidatedItemView>(App.Operations.GetItemViewList(), SaveItemsCommand);
+
+        public ValidatingChangeTrackerList<ValidatedCategoryView> CategoryList => _categoryList ??= Track<ValidatedCategoryView>(App.Operations.GetCategoryViewList(), SaveCategoriesCommand);
+
+        public ValidatingChangeTrackerList<ValidatedClassView> ClassList => _classList ??= Track<ValidatedClassView>(App.Operations.GetClassViewList(), SaveClassesCommand);
+
+        public ValidatingChangeTrackerList<ValidatedAccountView> AccountList => _accountList ??= Track<ValidatedAccountView>(App.Operations.GetAccountViewList(), SaveAccountsCommand);
+
+        public RelayCommand SaveItemsCommand => Get(() => SaveDefinitions(nameof(ItemList), () => App.Operations.SaveItems(ItemList.AddedObjects.ToItemViewList(), ItemList.ChangedObjects.ToItemViewList(), ItemList.RemovedObjects.ToItemViewList())), () => CanSave(_itemList));
+
+        public RelayCommand SaveCategoriesCommand => Get(() => SaveDefinitions(nameof(CategoryList), () => App.Operations.SaveCategories(CategoryList.AddedObjects.ToCategoryViewList(), CategoryList.ChangedObjects.ToCategoryViewList(), CategoryList.RemovedObjects.ToCategoryViewList())), () => CanSave(_categoryList));
+
+        public RelayCommand SaveClassesCommand => Get(() => SaveDefinitions(nameof(ClassList), () => App.Operations.SaveClasses(ClassList.AddedObjects.ToClassViewList(), ClassList.ChangedObjects.ToClassViewList(), ClassList.RemovedObjects.ToClassViewList())), () => CanSave(_classList));
+
+        public RelayCommand SaveAccountsCommand => Get(() => SaveDefinitions(nameof(AccountList), () => App.Operations.SaveAccounts(AccountList.AddedObjects.ToAccountViewList(), AccountList.ChangedObjects.ToAccountViewList(), AccountList.RemovedObjects.ToAccountViewList())), () => CanSave(_accountList));
+
+        /// <summary>
+        /// Drops the edits of the list named by the parameter.
+        /// </summary>
+        public RelayCommand<string> CancelDefinitionsCommand => Get<string>(ReloadDefinitions);
+
+        private static ValidatingChangeTrackerList<T> Track<T>(ValidatingChangeTrackerList<T> list, RelayCommand save) where T : ValidatedObject, new()
+        {
+            // Deferred, so that an edited row is validated before the save button asks.
+            list.Changed += () => Application.Current?.Dispatcher.BeginInvoke(new Action(save.RaiseCanExecuteChanged));
+            return list;
+        }
+
+        private static bool CanSave<T>(ValidatingChangeTrackerList<T> list) where T : ValidatedObject, new() => list != null && list.HasAnyChange && !list.HasErrors;
+
+        private void SaveDefinitions(string name, Action save)
+        {
+            try
+            {
+                save();
+                ReloadDefinitions(name);
+            }
+            catch (Exception xcp)
+            {
+                Alerts.Error(xcp);
+            }
+        }
+
+        /// <summary>
+        /// The named list, and every list without edits (a name may have changed), is read again.
+        /// A tracker list never forgets its changes, so each is a new instance.
+        /// </summary>
+        private void ReloadDefinitions(string name)
+        {
+            if (name == nameof(ItemList) || _itemList?.HasAnyChange != true) _itemList = null;
+            if (name == nameof(CategoryList) || _categoryList?.HasAnyChange != true) _categoryList = null;
+            if (name == nameof(ClassList) || _classList?.HasAnyChange != true) _classList = null;
+            if (name == nameof(AccountList) || _accountList?.HasAnyChange != true) _accountList = null;
+            foreach (string n in new[] { nameof(ItemList), nameof(CategoryList), nameof(ClassList), nameof(AccountList) })
+                NotifyPropertyChanged(n);
+        }
+
+        /// <summary>
+        /// A row can be deleted when nothing uses it (a new row always can).
+        /// </summary>
+        public bool CanBeDeleted(ValidatedObject row) => row switch
+        {
+            ValidatedItemView x => x.Id == 0 || !App.Operations.IsItemUsed(x.Id),
+            ValidatedCategoryView x => x.Id == 0 || !App.Operations.IsCategoryUsed(x.Id),
+            ValidatedClassView x => x.Id == 0 || !App.Operations.IsClassUsed(x.Id),
+            ValidatedAccountView x => x.Id == 0 || !App.Operations.IsAccountUsed(x.Id),
+            _ => true
+        };
+        #endregion
+
         #region Loans
+        public List<Loan> LoanList => App.Operations.GetLoanList();
+
+        public Loan SelectedLoan
+        {
+            get => Get<Loan>();
+            set { if (Set(value, AddLoanTransactionCommand)) NotifyPropertyChanged(nameof(LoanAccountList)); }
+        }
+
+        /// <summary>
+        /// Active accounts in the selected loan's currency, for its payments.
+        /// </summary>
+        public List<AccountWithValue> LoanAccountList => App.Operations.AccountCache.Where(x => !x.IsSpecial && x.IsActive && x.Currency == SelectedLoan?.Currency).OrderBy(x => x.Name).ToList();
+
+        public string LoanAccount { get => Get<string>(); set => Set(value, AddLoanTransactionCommand); }
+
         public decimal LoanValue { get => Get(0m); set => Set(value); }
 
         public decimal LoanInterest { get => Get(0m); set => Set(value); }
@@ -93,6 +268,92 @@ namespace BeldaZa.ViewModels
             LoanValue = 0;
             if (all)
                 LoanInterest = 0;
+        }
+
+        /// <summary>
+        /// A payment of the selected loan on RecentDate, LoanValue with the interest in it: it
+        /// comes into the account for a lent loan and goes out of it for a borrowed one.
+        /// </summary>
+        public RelayCommand AddLoanTransactionCommand => Get(AddLoanTransaction, () => SelectedLoan != null && LoanAccount != null);
+
+        void AddLoanTransaction()
+        {
+            Loan loan = SelectedLoan;
+            if (LoanValue <= 0 || LoanInterest < 0 || LoanInterest > LoanValue)
+            {
+                Alerts.Warning("The value must be positive and hold the interest", true);
+                return;
+            }
+            try
+            {
+                long account = App.Operations.AccountCache.Single(x => x.Name == LoanAccount).Id, special = App.Operations.AccountCache.Single(x => x.IsSpecial).Id;
+                var t = new Transaction { Date = RecentDate, FromAccountId = loan.IsLend ? special : account, FromValue = loan.IsLend ? 0 : LoanValue, ToAccountId = loan.IsLend ? account : special, ToValue = loan.IsLend ? LoanValue : 0 };
+                App.Operations.AddLoanTransaction(loan.Id, t, LoanInterest);
+                RefreshCurrentStatus(RecentDate, LoanAccount, t.FromValue, LoanAccount, t.ToValue);
+                ClearLoanAddTransaction(true);
+            }
+            catch (Exception xcp)
+            {
+                Alerts.Error(xcp);
+            }
+        }
+
+        public List<string> CurrencyList => App.Operations.AccountCache.Where(x => !x.IsSpecial).Select(x => x.Currency).Distinct().OrderBy(x => x).ToList();
+
+        /// <summary>
+        /// The loan being entered (its fields are bound directly); null starts a new one.
+        /// </summary>
+        public Loan NewLoan
+        {
+            get => Get<Loan>() ?? (NewLoan = new Loan { Date = DateTime.Today, Term = DateTime.Today.AddYears(1), Type = "Lend", Currency = CurrencyList.FirstOrDefault() });
+            private set => Set(value);
+        }
+
+        public RelayCommand AddLoanCommand => Get(AddLoan);
+
+        void AddLoan()
+        {
+            if (string.IsNullOrWhiteSpace(NewLoan.Subject) || NewLoan.Value <= 0 || NewLoan.Currency == null || NewLoan.Term < NewLoan.Date)
+            {
+                Alerts.Warning("A loan needs a subject, a positive value, a currency and a term after its date", true);
+                return;
+            }
+            try
+            {
+                App.Operations.AddLoan(NewLoan);
+                NewLoan = null;
+            }
+            catch (Exception xcp)
+            {
+                Alerts.Error(xcp);
+            }
+        }
+        #endregion
+
+        #region Calculator and notes
+        public decimal CalculatorValue { get => Get(0m); set => Set(value); }
+
+        /// <summary>
+        /// Opens the system calculator with CalculatorValue typed in.
+        /// </summary>
+        public RelayCommand StartCalculatorCommand => Get(() => OsWrappers.StartCalculator(CalculatorValue));
+
+        public List<NameId> KeyboardLayouts => OsWrappers.GetAvailableKeyboardLayouts();
+
+        /// <summary>
+        /// The keyboard layout the calculator's input is typed in.
+        /// </summary>
+        public string KeyboardLayout { get => OsWrappers.DefaultKeyboardLayout; set => OsWrappers.DefaultKeyboardLayout = value ?? ""; }
+
+        private readonly Notes _notes = new Notes(App.UserDir);
+
+        /// <summary>
+        /// Free notes, saved in the user folder on every change.
+        /// </summary>
+        public string NotesText
+        {
+            get => Get(_notes.Load());
+            set { if (Set(value)) _notes.Save(value); }
         }
         #endregion
 

@@ -23,6 +23,7 @@ namespace BeldaZa.ViewModels
                 {
                     NotifyPropertyChanged(nameof(AccountList));
                     NotifyPropertyChanged(nameof(SelectedAccount));
+                    NotifyPropertyChanged(nameof(CurrencyList));
                 }
             }
         }
@@ -40,6 +41,8 @@ namespace BeldaZa.ViewModels
             get { return Get<AccountWithValue>(App.Operations.AccountCache.Single(x => x.IsDefault)); }
             set { Set(value); }
         }
+
+        public List<string> CurrencyList => AccountList.Select(x => x.Currency).Distinct().OrderBy(x => x).ToList();
 
         public string SelectedCurrency
         {

@@ -9,6 +9,8 @@ namespace BeldaZa.Views
 		public AddTransaction()
 		{
 			InitializeComponent();
+			// Nothing here to print or export.
+			CanBePrinted = false;
 		}
 	}
 }

@@ -72,7 +72,7 @@ namespace BeldaZa.Views
 				new ExportDescriptor //Items grid
 				{
 					Grid = SfDataGrid,
-					ExcludeColumns = new List<string> {"Id"},
+					ExcludeColumns = new List<string> {"Id", "HasErrors"},
 					Description = "Items"
 				}
 			};

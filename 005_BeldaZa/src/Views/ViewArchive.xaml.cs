@@ -32,8 +32,8 @@ namespace BeldaZa.Views
 			InheritsDataContext = false;
 
 			// The archive database is a separate file from the main one but opened with the same
-			// password.
-			var db = DbOperationsFactory.CreateInstance(App.ArchivePath, false, App.DbPassword);
+			// password, read-only since it is only read.
+			var db = DbOperationsFactory.CreateInstance(App.ArchivePath, true, App.DbPassword);
 			db.Connect();
 
 			// Transactions
@@ -111,6 +111,8 @@ namespace BeldaZa.Views
 			// Disconnect is reached only when every query succeeds; an exception in a reader
 			// leaves the connection open.
 			db.Disconnect();
+			// The grids bind to the lists above, filled by now.
+			DataContext = this;
 		}
 
 		/// <summary>
