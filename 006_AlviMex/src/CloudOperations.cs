@@ -21,10 +21,10 @@ namespace AlviMex
         public const string ZipEncryptedByBeldaZa = ".zem";
         /// <summary>
         /// Group 1 is the descriptor and group 2 the 14-digit timestamp in timeFormat, which every
-        /// lookup below parses.
+        /// lookup below parses. Uploads without a password end in ".zip", encrypted ones in ".zem".
         /// </summary>
-        public const string DbFilePattern = @"BeldaZa8\-(\w+)\-(\d{14})\.db\.zem$";
-        public const string OpLogPattern = @"BeldaZa8\-(\w+)\-(\d{14})\.oplog\.zem$";
+        public const string DbFilePattern = @"BeldaZa8\-(\w+)\-(\d{14})\.db\.(?:zem|zip)$";
+        public const string OpLogPattern = @"BeldaZa8\-(\w+)\-(\d{14})\.oplog\.(?:zem|zip)$";
         private const string remoteDir = "/LorsaRix_BeldaZa/";
         /// <summary>
         /// Fixed-width, most significant field first, so an ordinal sort of names is also a

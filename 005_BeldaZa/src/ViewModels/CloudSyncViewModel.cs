@@ -98,7 +98,7 @@ namespace BeldaZa.ViewModels
 					if (sfd.ShowDialog() == true)
 					{
 						tmpDir = ExtensionMethods.CreateTempDir();
-						(string tmpFile, _, DateTime modifiedTime) = await CloudOperations.DownloadLatestFileAsync("BeldaZa8\\-(\\w+)\\-(\\d{14})\\.db\\.zem$", tmpDir, App.DbPassword);
+						(string tmpFile, _, DateTime modifiedTime) = await CloudOperations.DownloadLatestFileAsync(AlviMex.CloudOperations.DbFilePattern, tmpDir, App.DbPassword);
 						if (tmpFile == null)
 						{
 							MsgBox.Warning("No suitable file found");
@@ -156,7 +156,7 @@ namespace BeldaZa.ViewModels
 
 				try
 				{
-					MsgBox.Info($"{await CloudOperations.DeleteFilesAsync("BeldaZa8\\-(\\w+)\\-(\\d{14})\\.db\\.zem$")} file(s) deleted");
+					MsgBox.Info($"{await CloudOperations.DeleteFilesAsync(AlviMex.CloudOperations.DbFilePattern)} file(s) deleted");
 				}
 				catch (Exception xcp)
 				{
@@ -211,7 +211,7 @@ namespace BeldaZa.ViewModels
 			{
 				// GetSyncData is passed so the download can be limited using the recorded sync
 				// state.
-				var files = await CloudOperations.DownloadFilesAsync("BeldaZa8\\-(\\w+)\\-(\\d{14})\\.oplog\\.zem$", workDir, App.DbPassword, App.Operations.GetSyncData());
+				var files = await CloudOperations.DownloadFilesAsync(AlviMex.CloudOperations.OpLogPattern, workDir, App.DbPassword, App.Operations.GetSyncData());
 				if (!files.Any())
 				{
 					MsgBox.Warning("No suitable file found");
@@ -279,7 +279,7 @@ namespace BeldaZa.ViewModels
 
 				try
 				{
-					MsgBox.Info($"{await CloudOperations.DeleteFilesAsync("BeldaZa8\\-(\\w+)\\-(\\d{14})\\.oplog\\.zem$")} file(s) deleted");
+					MsgBox.Info($"{await CloudOperations.DeleteFilesAsync(AlviMex.CloudOperations.OpLogPattern)} file(s) deleted");
 				}
 				catch (Exception xcp)
 				{

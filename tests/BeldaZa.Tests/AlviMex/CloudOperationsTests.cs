@@ -42,6 +42,16 @@ namespace BeldaZa.Tests.AlviMex
         }
 
         [Fact]
+        public async Task ABackupWithoutPasswordIsFoundAndDownloaded()
+        {
+            var op = Open(password: "");
+            var cloud = new CloudOperations(CloudType.Google, op.DbGuid, App);
+            await cloud.UploadAsync(DbPath, "", 0);
+            var (file, _, _) = await cloud.DownloadLatestFileAsync(CloudOperations.DbFilePattern, ExtensionMethods.CreateTempDir(), "");
+            Assert.True(IsPlain(file));
+        }
+
+        [Fact]
         public async Task AnUploadedOpLogIsSyncedIntoAnotherCopyOnce()
         {
             Open();
