@@ -58,7 +58,7 @@ namespace AlviMex
             using (var sw = new StreamWriter(Path, true))
             {
                 var d = new OperationDump() { ExecDate = DateTime.Now, Method = methodName, Parameters = arguments };
-                sw.WriteLine(JsonConvert.SerializeObject(d));
+                sw.WriteLine(JsonConvert.SerializeObject(d, new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified }));
                 sw.WriteLine();
             }
         }

@@ -473,6 +473,9 @@ namespace AlviMex
         {
             if (changed.Any(x => factors[x.Id] != (decimal)Math.Pow(10, x.Decimals) && IsAccountUsed(x.Id)))
                 throw new CodeException("The decimals of an account in use can not change");
+            var oldDefault = AccountCache.Single(x => x.IsDefault).Id;
+            if (!added.Concat(changed).Any(x => x.IsDefault) && changed.Concat(removed).Any(x => x.Id == oldDefault))
+                throw new CodeException("One account must stay the default");
             SaveRows("accounts", added, changed, removed, x => x.Id,
                 x => P(("@id", x.Id), ("@n", x.Name), ("@l", x.Location ?? ""), ("@c", x.Currency), ("@m", x.Comment ?? ""), ("@d", x.Decimals), ("@t", D(x.Date)), ("@a", x.IsActive), ("@f", x.IsDefault ? 1 : (object)null)),
                 "name=@n, location=@l, currency=@c, comment=@m, decimals=@d, date=@t, is_active=@a, is_default=@f",
@@ -494,10 +497,14 @@ namespace AlviMex
             var errors = new List<string>();
             var active = OperationLog?.IsActive ?? false;
             if (OperationLog != null) OperationLog.IsActive = false;
+            // The balances logged after a transaction that was not replayed (a duplicate or an error) are not moved again.
+            var skipFunds = false;
             try
             {
                 foreach (var op in new OperationLog(filePath).GetOperationList())
                 {
+                    if (skipFunds && op.Method == nameof(UpdateFunds)) { skipFunds = false; continue; }
+                    skipFunds = false;
                     var m = GetType().GetMethods().FirstOrDefault(x => x.Name == op.Method && x.GetCustomAttribute<SyncMethodAttribute>() != null
                         && x.GetParameters().Length == op.Parameters.Count && x.GetParameters().Select((p, i) => op.Parameters[i].type != null && p.ParameterType.IsAssignableFrom(op.Parameters[i].type)).All(b => b));
                     try
@@ -513,6 +520,7 @@ namespace AlviMex
                     catch (Exception xcp)
                     {
                         var e = xcp is TargetInvocationException ? xcp.InnerException : xcp;
+                        skipFunds = true;
                         if (m?.GetCustomAttribute<SyncMethodAttribute>().IgnoreDuplicate == true && e.Message.Contains("UNIQUE constraint failed"))
                             ok++;
                         else

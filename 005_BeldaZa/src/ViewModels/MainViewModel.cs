@@ -287,7 +287,7 @@ namespace BeldaZa.ViewModels
             try
             {
                 long account = App.Operations.AccountCache.Single(x => x.Name == LoanAccount).Id, special = App.Operations.AccountCache.Single(x => x.IsSpecial).Id;
-                var t = new Transaction { Date = RecentDate, FromAccountId = loan.IsLend ? special : account, FromValue = loan.IsLend ? 0 : LoanValue, ToAccountId = loan.IsLend ? account : special, ToValue = loan.IsLend ? LoanValue : 0 };
+                var t = new Transaction { Date = RecentDate, FromAccountId = loan.IsLend ? special : account, FromValue = loan.IsLend ? 0 : LoanValue, ToAccountId = loan.IsLend ? account : special, ToValue = loan.IsLend ? LoanValue : 0, Comment = loan.Subject };
                 App.Operations.AddLoanTransaction(loan.Id, t, LoanInterest);
                 RefreshCurrentStatus(RecentDate, LoanAccount, t.FromValue, LoanAccount, t.ToValue);
                 ClearLoanAddTransaction(true);

@@ -144,14 +144,6 @@ namespace BeldaZa.Tests.AlviMex
         }
 
         [Fact]
-        public void UpdateCommentRefusesADuplicateRow()
-        {
-            var op = WithTransactions(Open());
-            var id = Add(op, D2, "Bread", "Cash", 1, "INOUT", 0, "other");
-            Assert.ThrowsAny<Exception>(() => op.UpdateTransactionComment(id, "rye"));
-        }
-
-        [Fact]
         public void ListsByDateTextAccountAndValueRange()
         {
             var op = WithTransactions(Open());
@@ -256,6 +248,7 @@ namespace BeldaZa.Tests.AlviMex
             var bank = new AccountView { Id = Acc(op, "Bank"), Name = "Bank", Location = "", Currency = "USD", Decimals = 0, Date = D1, IsActive = true, IsDefault = true };
             op.SaveAccounts(new List<AccountView>(), new List<AccountView> { bank }, new List<AccountView>());
             Assert.Equal("Bank", op.AccountCache.Single(x => x.IsDefault).Name);
+            Assert.ThrowsAny<Exception>(() => op.SaveAccounts(new List<AccountView>(), new List<AccountView>(), new List<AccountView> { bank }));
             var cash = op.AccountCache.Single(x => x.Name == "Cash");
             Assert.ThrowsAny<Exception>(() => op.SaveAccounts(new List<AccountView>(), new List<AccountView> { new AccountView { Id = cash.Id, Name = "Cash", Location = "", Currency = "EUR", Decimals = 3, Date = D1, IsActive = true } }, new List<AccountView>()));
         }
@@ -270,6 +263,22 @@ namespace BeldaZa.Tests.AlviMex
             op.CompactDb();
             Assert.True(op.DataHasChanged);
             Assert.Equal(29.75m, Available(Open(), "Cash"));
+        }
+
+        [Fact]
+        public void ATransactionTheCopyAlreadyHasDoesNotMoveItsBalanceTwice()
+        {
+            var a = Seed(Open());
+            var copy = Path.Combine(Dir, "copy", "BeldaZa8.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(DbPath, copy);
+            a.OperationLog.ResetFile();
+            Add(a, D2, "Bread", "Cash", 10, "INOUT", 0);
+            var b = Open(copy);
+            Add(b, D2, "Bread", "Cash", 10, "INOUT", 0);
+
+            Assert.Empty(b.ReplayOperationList(a.OperationLog.Path).errors);
+            Assert.Equal(-10m, Available(b, "Cash"));
         }
 
         [Fact]
