@@ -26,6 +26,12 @@ namespace Syncfusion.UI.Xaml.Grid
             ItemsSourceProperty.OverrideMetadata(typeof(SfDataGrid), new FrameworkPropertyMetadata(null, CoerceItemsSource));
         }
 
+        public SfDataGrid()
+        {
+            // A view model clearing the selected rows clears the grid's selection too.
+            SelectedItems.CollectionChanged += (s, e) => { if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset) UnselectAll(); };
+        }
+
         public event EventHandler<AddNewRowInitiatingEventArgs> AddNewRowInitiating;
         public event EventHandler<RecordDeletingEventArgs> RecordDeleting;
         public event EventHandler<GridItemsSourceChangedEventArgs> ItemsSourceChanged;

@@ -278,7 +278,9 @@ namespace BeldaZa.ViewModels
 
         void AddLoanTransaction()
         {
+            // The loan list reloads on the change trigger, which clears the selection and the account.
             Loan loan = SelectedLoan;
+            string loanAccount = LoanAccount;
             if (LoanValue <= 0 || LoanInterest < 0 || LoanInterest > LoanValue)
             {
                 Alerts.Warning("The value must be positive and hold the interest", true);
@@ -286,10 +288,10 @@ namespace BeldaZa.ViewModels
             }
             try
             {
-                long account = App.Operations.AccountCache.Single(x => x.Name == LoanAccount).Id, special = App.Operations.AccountCache.Single(x => x.IsSpecial).Id;
+                long account = App.Operations.AccountCache.Single(x => x.Name == loanAccount).Id, special = App.Operations.AccountCache.Single(x => x.IsSpecial).Id;
                 var t = new Transaction { Date = RecentDate, FromAccountId = loan.IsLend ? special : account, FromValue = loan.IsLend ? 0 : LoanValue, ToAccountId = loan.IsLend ? account : special, ToValue = loan.IsLend ? LoanValue : 0, Comment = loan.Subject };
                 App.Operations.AddLoanTransaction(loan.Id, t, LoanInterest);
-                RefreshCurrentStatus(RecentDate, LoanAccount, t.FromValue, LoanAccount, t.ToValue);
+                RefreshCurrentStatus(RecentDate, loanAccount, t.FromValue, loanAccount, t.ToValue);
                 ClearLoanAddTransaction(true);
             }
             catch (Exception xcp)

@@ -8,12 +8,19 @@ namespace WpfApp1
     {
         /// <summary>
         /// Runs at every start: without a valid stored key the registration dialog is shown, and
-        /// the program closes when no valid key is entered.
+        /// the program closes when no valid key is entered or the check fails.
         /// </summary>
         public static void CheckLicense(Window owner)
         {
-            if (HasValidKey() || Register(owner))
-                return;
+            try
+            {
+                if (HasValidKey() || Register(owner))
+                    return;
+            }
+            catch (System.Exception x)
+            {
+                Alerts.Error(x);
+            }
             Alerts.Error("No valid licence key; the program closes");
             Application.Current.Shutdown();
         }
