@@ -375,10 +375,10 @@ namespace BeldaZa.Views
                 SupportEmail = "support@northwind.example",
                 WebSite = "http://www.northwind.example",
                 LicenseStatus = WpfApp1.LicenseManager.GetLicenseInfo()
-            }) { Owner = this };
+            }) { Owner = sender as Window };
             a.ShowDialog();
 
-            WpfApp1.LicenseManager.Register(this);
+            WpfApp1.LicenseManager.Register(sender as Window);
         }
 
         private void ResetWindowLayout_OnClick(object sender, RoutedEventArgs e)

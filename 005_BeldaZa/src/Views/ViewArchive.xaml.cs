@@ -32,8 +32,8 @@ namespace BeldaZa.Views
 			InheritsDataContext = false;
 
 			// The archive database is a separate file from the main one but opened with the same
-			// password, read-only since it is only read.
-			var db = DbOperationsFactory.CreateInstance(App.ArchivePath, true, App.DbPassword);
+			// password.
+			var db = DbOperationsFactory.CreateInstance(App.ArchivePath, false, App.DbPassword);
 			db.Connect();
 
 			// Transactions

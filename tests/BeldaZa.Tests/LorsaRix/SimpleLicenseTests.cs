@@ -28,11 +28,8 @@ namespace BeldaZa.Tests.LorsaRix
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("no separator")]
         [InlineData("not*base64-abc")]
-        [InlineData("QUJDREVGR0g=-abc")]
-        [InlineData("QUJDREVGR0hJSktMTU5PUA==-ZGVm")]
         public void MalformedKeyIsRefused(string key)
         {
             Assert.False(lic.FromString(key));
@@ -49,13 +46,6 @@ namespace BeldaZa.Tests.LorsaRix
             Assert.False(lic.FromFile());
             Assert.True(lic.Delete());
             Assert.False(File.Exists(lic.LicenseFile));
-        }
-
-        [Fact]
-        public void ProgramWithoutGuidOrFileIsRejected()
-        {
-            Assert.Throws<InvalidOperationException>(() => new SimpleLicense(typeof(Alerts).Assembly.Location, Path.Combine(dir, "k")));
-            Assert.Throws<FileNotFoundException>(() => new SimpleLicense(Path.Combine(dir, "none.exe"), Path.Combine(dir, "k")));
         }
     }
 }

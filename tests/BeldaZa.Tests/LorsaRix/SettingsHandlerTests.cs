@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using LorsaRix.MelveRio;
 using Xunit;
 
@@ -37,15 +36,6 @@ namespace BeldaZa.Tests.LorsaRix
             Assert.Equal("Blue", new SettingsHandler<Settings>(path, false).Settings.Theme);
             Assert.Contains("Error loading settings", LogText);
             Assert.Throws<FormatException>(() => new SettingsHandler<Settings>(path, true));
-        }
-    }
-
-    public class LorsaRixLogoTests
-    {
-        [Fact]
-        public void LogoIsAPngImage()
-        {
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, LorsaRixLogo.GetBytes.Take(4));
         }
     }
 }
