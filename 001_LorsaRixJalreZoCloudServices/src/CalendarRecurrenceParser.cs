@@ -20,6 +20,28 @@ namespace LorsaRix.JalreZoCloudServices
             return lines.Count > 1 ? new Frequency { Recurrence = RecurrenceType.MultipleItems } : Parse(lines.FirstOrDefault());
         }
 
+        /// <summary>
+        /// A Graph pattern, read as the rule line it stands for; a monthly or yearly pattern on
+        /// weekdays (a relative one) gives CustomFrequency.
+        /// </summary>
+        public Frequency Parse(Microsoft.Graph.RecurrencePattern pattern)
+        {
+            if (pattern == null)
+            {
+                return Parse((string)null);
+            }
+            string freq = pattern.Type switch
+            {
+                Microsoft.Graph.RecurrencePatternType.Daily => "DAILY",
+                Microsoft.Graph.RecurrencePatternType.Weekly => "WEEKLY",
+                Microsoft.Graph.RecurrencePatternType.AbsoluteYearly or Microsoft.Graph.RecurrencePatternType.RelativeYearly => "YEARLY",
+                _ => "MONTHLY"
+            };
+            string days = pattern.DaysOfWeek?.Any() == true ? string.Join(",", pattern.DaysOfWeek.Select(d => d.ToString().Substring(0, 2).ToUpperInvariant())) : null;
+            return Parse("RRULE:FREQ=" + freq + Part("INTERVAL", pattern.Interval?.ToString()) + Part("BYMONTH", pattern.Month > 0 ? pattern.Month.ToString() : null)
+                + Part("BYDAY", days) + Part("BYMONTHDAY", pattern.DayOfMonth > 0 ? pattern.DayOfMonth.ToString() : null));
+        }
+
         public Frequency Parse(string rule)
         {
             var f = new Frequency { Recurrence = RecurrenceType.OneTime };

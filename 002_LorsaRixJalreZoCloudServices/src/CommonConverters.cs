@@ -274,7 +274,7 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 // Reads entries such as "anniversary - 2001.5.3", the form FromCloud writes. A
                 // bare date parses without a label, and anything else is dropped.
-                var parser = new Regex(@"^(.+)\s+[:\-=]?\s*([\d\-\.:]+)$");
+                var parser = new Regex(@"^(.+?)\s+[:\-=]?\s*([\d\-\.:]+)$");
                 var birthdays = new List<Google.Apis.PeopleService.v1.Data.Birthday>();
                 string[] dates = StringOps.Split(cc.ImportantDates);
                 foreach (string d in dates)
@@ -376,7 +376,7 @@ namespace LorsaRix.JalreZoCloudServices
                 // wins.
                 if (dates.Length == 1)
                 {
-                    Match match = Regex.Match(cc.ImportantDates, @"([\d\-\.:]+)");
+                    Match match = Regex.Match(cc.ImportantDates, @"(\d[\d\-\.:]*)");
                     if (match.Success && DateTime.TryParse(match.Groups[1].Value, out DateTime date))
                     {
                         mc.Birthday = date;
@@ -495,7 +495,7 @@ namespace LorsaRix.JalreZoCloudServices
                 string[] dates = StringOps.Split(cc.ImportantDates);
                 if (dates.Length == 1)
                 {
-                    Match match = Regex.Match(cc.ImportantDates, @"([\d\-\.:]+)");
+                    Match match = Regex.Match(cc.ImportantDates, @"(\d[\d\-\.:]*)");
                     if (match.Success && DateTime.TryParse(match.Groups[1].Value, out DateTime date))
                     {
                         birthday = date;
@@ -616,11 +616,11 @@ namespace LorsaRix.JalreZoCloudServices
                 Obs = me.Body.Content,
                 ChangeDate = me.LastModifiedDateTime?.DateTime ?? DateTime.Parse(me.Start.DateTime),
                 Kind = me.Type?.ToString(),
-                Location = me.Location?.Address?.ToString() ?? me.Location?.DisplayName,
+                Location = JoinAddress(me.Location?.Address) ?? me.Location?.DisplayName,
                 Status = me.ShowAs?.ToString(),
                 Url = me.WebLink,
                 Importance = (Importance)Enum.Parse(typeof(Importance), me.Importance?.ToString() ?? "Normal", true),
-                Frequency = rParser.Parse(me.Recurrence?.Pattern.ToString()),
+                Frequency = rParser.Parse(me.Recurrence?.Pattern),
                 EndDate = DateTime.Parse(me.End.DateTime)
             };
             return ce;

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using MimeKit;
 
 namespace LorsaRix.JalreZoCloudServices
@@ -22,6 +23,13 @@ namespace LorsaRix.JalreZoCloudServices
                 Name = System.IO.Path.GetFileName(path)
             };
             return retVal;
+        }
+
+        /// <summary>The address's non-empty parts joined by ", "; null when all are empty.</summary>
+        internal static string JoinAddress(Microsoft.Graph.PhysicalAddress address)
+        {
+            string[] parts = new[] { address?.Street, address?.City, address?.State, address?.PostalCode, address?.CountryOrRegion }.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+            return parts.Length > 0 ? string.Join(", ", parts) : null;
         }
     }
 }

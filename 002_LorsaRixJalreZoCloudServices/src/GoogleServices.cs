@@ -336,9 +336,7 @@ namespace LorsaRix.JalreZoCloudServices
             do
             {
                 response = await r.ExecuteAsync();
-                // Connections can be null on a page with no contacts, so an account without
-                // contacts may fail here.
-                foreach (PeopleData.Person connection in response.Connections)
+                foreach (PeopleData.Person connection in response.Connections ?? new List<PeopleData.Person>())
                 {
                     contactList.Add(CommonConverters.FromCloud(connection));
                 }

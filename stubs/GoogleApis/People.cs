@@ -44,7 +44,7 @@ namespace Google.Apis.PeopleService.v1.Data
         public IList<Biography> Biographies { get; set; }
     }
 
-    public class ListConnectionsResponse { public IList<Person> Connections { get; set; } = new List<Person>(); public string NextPageToken { get; set; } }
+    public class ListConnectionsResponse { public IList<Person> Connections { get; set; } public string NextPageToken { get; set; } }
 }
 
 namespace Google.Apis.PeopleService.v1
@@ -82,7 +82,7 @@ namespace Google.Apis.PeopleService.v1
 
             public ListRequest List(string resourceName)
             {
-                return service.Request(new ListRequest(), r => LocalCloud.Use(Index, (List<Data.Person> people) => new Data.ListConnectionsResponse { Connections = people }));
+                return service.Request(new ListRequest(), r => LocalCloud.Use(Index, (List<Data.Person> people) => new Data.ListConnectionsResponse { Connections = people.Count > 0 ? people : null }));
             }
         }
 

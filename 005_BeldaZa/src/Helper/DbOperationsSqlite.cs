@@ -42,7 +42,10 @@ namespace BeldaZa.Helper
         public override void ChangePassword(string newPass)
         {
             // SQLite3 Multiple Ciphers: rekey encrypts, re-encrypts, or with '' decrypts the file.
-            using (var cmd = CreateCommand($"PRAGMA rekey='{(newPass ?? "").Replace("'", "''")}'"))
+            string literal;
+            using (var quote = CreateCommand("select quote(@p)", new Dictionary<string, object> { { "@p", newPass ?? "" } }))
+                literal = (string)quote.ExecuteScalar();
+            using (var cmd = CreateCommand("PRAGMA rekey=" + literal))
                 cmd.ExecuteNonQuery();
         }
 
@@ -65,10 +68,8 @@ namespace BeldaZa.Helper
                 }
                 sb.AppendFormat("Data Source={0};", database);
             }
-            // The password is appended unescaped, so a value containing ';' would split the
-            // connection string.
             if (!string.IsNullOrEmpty(password))
-                sb.AppendFormat(" Password={0};", password);
+                sb.AppendFormat(" Password='{0}';", password.Replace("'", "''"));
             if (readOnly)
                 sb.Append(" Mode=ReadOnly;");
             // Foreign keys are always switched on, because SQLite leaves them off per connection

@@ -2,7 +2,6 @@
 // library reads and writes. The drive item's file facet is FileFacet (a type named File would clash with System.IO.File).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.Graph
 {
@@ -69,27 +68,6 @@ namespace Microsoft.Graph
         public int? DayOfMonth { get; set; }
         public IEnumerable<System.DayOfWeek> DaysOfWeek { get; set; }
         public WeekIndex? Index { get; set; }
-
-        /// <summary>The pattern as an RRULE line, e.g. "RRULE:FREQ=MONTHLY;INTERVAL=2;BYDAY=-1FR".</summary>
-        public override string ToString()
-        {
-            var relative = Type == RecurrencePatternType.RelativeMonthly || Type == RecurrencePatternType.RelativeYearly;
-            var yearly = Type == RecurrencePatternType.AbsoluteYearly || Type == RecurrencePatternType.RelativeYearly;
-            var parts = new List<string>
-            {
-                "FREQ=" + (yearly ? "YEARLY" : Type == RecurrencePatternType.Weekly ? "WEEKLY" : Type == RecurrencePatternType.Daily || Type == null ? "DAILY" : "MONTHLY")
-            };
-            if (Interval > 1)
-                parts.Add("INTERVAL=" + Interval);
-            if (yearly && Month > 0)
-                parts.Add("BYMONTH=" + Month);
-            var index = !relative ? "" : Index == WeekIndex.Last ? "-1" : ((int)(Index ?? WeekIndex.First) + 1).ToString();
-            if (Type != RecurrencePatternType.Daily && DaysOfWeek?.Any() == true)
-                parts.Add("BYDAY=" + string.Join(",", DaysOfWeek.Select(d => index + d.ToString().Substring(0, 2).ToUpperInvariant())));
-            if (!relative && Type != RecurrencePatternType.Weekly && Type != RecurrencePatternType.Daily && DayOfMonth > 0)
-                parts.Add("BYMONTHDAY=" + DayOfMonth);
-            return "RRULE:" + string.Join(";", parts);
-        }
     }
     #endregion
 
@@ -137,13 +115,6 @@ namespace Microsoft.Graph
         public string State { get; set; }
         public string CountryOrRegion { get; set; }
         public string PostalCode { get; set; }
-
-        /// <summary>The non-empty parts joined by ", "; null when all are empty.</summary>
-        public override string ToString()
-        {
-            var parts = new[] { Street, City, State, PostalCode, CountryOrRegion }.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
-            return parts.Any() ? string.Join(", ", parts) : null;
-        }
     }
 
     public class EmailAddress { public string Address { get; set; } }

@@ -85,13 +85,14 @@ namespace BeldaZa.Tests.AlviMex
         public void ChangesThePasswordOfTheOpenFileAndRemovesItFromAnother()
         {
             var op = Open();
-            op.ChangePassword(DbPath, "pw", "new");
-            Assert.True(Operations.CheckPassword(DbPath, "new"));
+            op.ChangePassword(DbPath, "pw", "n;e'w");
+            Assert.True(Operations.CheckPassword(DbPath, "n;e'w"));
             Assert.False(Operations.CheckPassword(DbPath, "pw"));
+            Assert.Equal(op.DbGuid, Open(password: "n;e'w").DbGuid);
 
             var copy = Path.Combine(Dir, "copy.db");
             File.Copy(DbPath, copy);
-            op.ChangePassword(copy, "new", "");
+            op.ChangePassword(copy, "n;e'w", "");
             Assert.True(IsPlain(copy));
             op.ChangePassword(copy, "", "other");
             Assert.True(Operations.CheckPassword(copy, "other"));

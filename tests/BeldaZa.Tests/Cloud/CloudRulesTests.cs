@@ -59,6 +59,22 @@ namespace BeldaZa.Tests.Cloud
         }
 
         [Fact]
+        public void MicrosoftEventRecurrenceAndAddressAreRead()
+        {
+            var me = new Microsoft.Graph.Event
+            {
+                Start = new Microsoft.Graph.DateTimeTimeZone { DateTime = "2025-03-03T09:00:00" },
+                End = new Microsoft.Graph.DateTimeTimeZone { DateTime = "2025-03-03T10:00:00" },
+                Body = new Microsoft.Graph.ItemBody { Content = "" },
+                Location = new Microsoft.Graph.Location { DisplayName = "Office", Address = new Microsoft.Graph.PhysicalAddress { Street = "Main St 1", City = "Cluj" } },
+                Recurrence = new Microsoft.Graph.PatternedRecurrence { Pattern = new Microsoft.Graph.RecurrencePattern { Type = Microsoft.Graph.RecurrencePatternType.Weekly, Interval = 2, DaysOfWeek = new[] { DayOfWeek.Monday, DayOfWeek.Wednesday } } }
+            };
+            CommonEvent ce = CommonConverters.FromCloud(me);
+            Assert.Equal((RecurrenceType.Weekly, "2", "1,3"), (ce.Frequency.Recurrence, ce.Frequency.RecurrenceParam1, ce.Frequency.RecurrenceParam2));
+            Assert.Equal("Main St 1, Cluj", ce.Location);
+        }
+
+        [Fact]
         public void MailMessageEncodesWithAttachment()
         {
             string file = Path.Combine(Directory.CreateTempSubdirectory("mail").FullName, "report.txt");

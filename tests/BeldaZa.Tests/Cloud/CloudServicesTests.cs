@@ -55,12 +55,15 @@ namespace BeldaZa.Tests.Cloud
         [Fact]
         public async Task ContactAndEventReadBack()
         {
-            CloudServices cs = Create(CloudType.Google);
-            var contact = new CommonContact { Fname = "Ann", Lname = "Lee", Email = "ann@example.com", Mobile = "0040700111222", City = "Cluj" };
+            CloudServices cs = Create(CloudType.Google), ms = Create(CloudType.Microsoft);
+            Assert.Empty(await cs.GetContacts());
+            var contact = new CommonContact { Fname = "Ann", Lname = "Lee", Email = "ann@example.com", Mobile = "0040700111222", City = "Cluj", ImportantDates = "birthday - 1990.11.24" };
             contact.OtherEmails.Add("lee@example.com");
             CommonContact read = await cs.GetContact((await cs.CreateContact(contact)).Id);
             Assert.Equal(("Ann", "Lee", "AL", "ann@example.com", "0040700111222", "Cluj"), (read.Fname, read.Lname, read.Initials, read.Email, read.Mobile, read.City));
             Assert.Equal(new[] { "lee@example.com" }, read.OtherEmails);
+            Assert.Equal(contact.ImportantDates, read.ImportantDates);
+            Assert.Equal(contact.ImportantDates, (await ms.GetContact((await ms.CreateContact(contact)).Id)).ImportantDates);
 
             var ev = new CommonEvent { Name = "Rent", StartDate = new DateTime(2025, 3, 1, 9, 0, 0), EndDate = new DateTime(2025, 3, 1, 10, 0, 0), AlarmLeadTime = 30,
                 Frequency = new Frequency { Recurrence = RecurrenceType.Monthly, RecurrenceParam2 = "1" } };
