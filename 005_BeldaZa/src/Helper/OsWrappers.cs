@@ -176,7 +176,7 @@ namespace BeldaZa.Helper
                 if (changeKeyboard)
                     LoadKeyboardLayout(cl);
 
-                SendKeys.Send("{SUBTRACT}");
+                SendKeys.SendWait("{SUBTRACT}");
             }
             catch
             {

@@ -146,9 +146,8 @@ namespace BeldaZa.ViewModels
 
 		void OnFetchFinished(Task<ExchangeRatesFetcher.ExchangeData> xd)
 		{
-			// IsCompleted is also true for faulted and cancelled tasks, so this branch always runs
-			// and the error branch is never reached.
-			if (xd.IsCompleted)
+			// Only a download that succeeded converts; a failed one reports its error.
+			if (xd.IsCompletedSuccessfully)
 			{
 				Convert();
 			}

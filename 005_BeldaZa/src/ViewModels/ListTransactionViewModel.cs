@@ -353,24 +353,28 @@ namespace BeldaZa.ViewModels
                         return;
                     }
 
-                    // If an operation throws inside the loop, this flag stays true and later
-                    // refreshes are skipped until the next successful bulk operation resets it.
+                    // The flag is cleared even when an operation throws inside the loop, so later
+                    // refreshes are not skipped.
                     _massOpInProgress = true;
-
-                    foreach (TransactionView tw in list)
+                    try
                     {
-                        if (dialog.Comment != null)
+                        foreach (TransactionView tw in list)
                         {
-                            App.Operations.UpdateTransactionComment(tw.TransactionID, dialog.Comment);
-                        }
+                            if (dialog.Comment != null)
+                            {
+                                App.Operations.UpdateTransactionComment(tw.TransactionID, dialog.Comment);
+                            }
 
-                        if (dialog.Date.HasValue)
-                        {
-                            App.Operations.RedateTransaction(tw.TransactionID, dialog.Date.Value);
+                            if (dialog.Date.HasValue)
+                            {
+                                App.Operations.RedateTransaction(tw.TransactionID, dialog.Date.Value);
+                            }
                         }
                     }
-
-                    _massOpInProgress = false;
+                    finally
+                    {
+                        _massOpInProgress = false;
+                    }
                     // One reload after all rows are written, because the triggers fired during the
                     // loop were suppressed.
                     FillTransactionList();
@@ -440,16 +444,21 @@ namespace BeldaZa.ViewModels
                             }
 
                             _massOpInProgress = true;
-                            foreach (TransactionView tw in list)
+                            try
                             {
-                                App.Operations.DeleteTransaction(tw.TransactionID);
-                                // The balance adjustment runs right after each row's delete, so
-                                // rows already removed stay reflected in the totals if a later row
-                                // fails.
-                                vm.RefreshCurrentStatus(tw.Date, tw.FromAccount, -tw.FromValue, tw.ToAccount, -tw.ToValue);
+                                foreach (TransactionView tw in list)
+                                {
+                                    App.Operations.DeleteTransaction(tw.TransactionID);
+                                    // The balance adjustment runs right after each row's delete, so
+                                    // rows already removed stay reflected in the totals if a later
+                                    // row fails.
+                                    vm.RefreshCurrentStatus(tw.Date, tw.FromAccount, -tw.FromValue, tw.ToAccount, -tw.ToValue);
+                                }
                             }
-
-                            _massOpInProgress = false;
+                            finally
+                            {
+                                _massOpInProgress = false;
+                            }
                             FillTransactionList();
                         }
 

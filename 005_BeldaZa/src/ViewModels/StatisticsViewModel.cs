@@ -149,14 +149,14 @@ namespace BeldaZa.ViewModels
                     .OrderByDescending(x => x.FromValue + x.ToValue).ToList();
 
                 // When a category has more than 10 items, the pie shows the 9 largest plus one "*"
-                // slice holding the rest, so at most 10 slices appear. The "*" slice carries only
-                // FromValue; the ToValue of the folded items is dropped. With 14 items, items 10
-                // to 14 are summed into "*".
+                // slice holding the rest, so at most 10 slices appear. The "*" slice sums both
+                // FromValue and ToValue of the folded items. With 14 items, items 10 to 14 are
+                // summed into "*".
                 return d?.Count > MaxPieChartEntries
                     ? d.Take(MaxPieChartEntries - 1)
                         .Union(new[]
                         {
-                            new StatisticsView { Item = "*", FromValue = (decimal)d.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue) },
+                            new StatisticsView { Item = "*", FromValue = (decimal)d.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue), ToValue = (decimal)d.Skip(MaxPieChartEntries - 1).Sum(x => x.ToValue) },
                         })
                         .ToList()
                     : d;
@@ -215,10 +215,9 @@ namespace BeldaZa.ViewModels
         public StatisticsViewModel()
         {
             var now = DateTime.Today;
-            // These match the default LastMonth mode, apart from the extra day that SetDateLimits
-            // adds. SetDateLimits runs only when a filter property changes, so until then these
-            // values are used.
-            dateFrom = now.AddMonths(-1);
+            // These match the default LastMonth mode of SetDateLimits. SetDateLimits runs only when
+            // a filter property changes, so until then these values are used.
+            dateFrom = now.AddMonths(-1).AddDays(1);
             dateTo = now;
             minDate = App.Operations.GetOldestTransactionDate();
         }

@@ -58,7 +58,7 @@ namespace BeldaZa.Views
 			if(e.NewObject is ValidatedItemView newItem)
 			{
 				// A new item starts in the first category of the list.
-				newItem.Category = ((MainViewModel) DataContext).CategoryList.FirstOrDefault().Name;
+				newItem.Category = ((MainViewModel) DataContext).CategoryList.FirstOrDefault()?.Name ?? "";
 			}
 		}
 
