@@ -203,6 +203,7 @@ namespace AlviMex
             }
             catch (Exception xcp)
             {
+                db.Disconnect();
                 return xcp.Message;
             }
         }
@@ -223,18 +224,30 @@ namespace AlviMex
         public static void RemovePassword(string dbPath, string password)
         {
             var db = DbOperationsFactory.CreateInstance(dbPath, false, password);
-            db.Connect();
-            // An empty password is passed to the implementation to mean unencrypted.
-            db.ChangePassword("");
-            db.Disconnect();
+            try
+            {
+                db.Connect();
+                // An empty password is passed to the implementation to mean unencrypted.
+                db.ChangePassword("");
+            }
+            finally
+            {
+                db.Disconnect();
+            }
         }
 
         public static void SetPassword(string dbPath, string password)
         {
             var db = DbOperationsFactory.CreateInstance(dbPath, false, "");
-            db.Connect();
-            db.ChangePassword(password);
-            db.Disconnect();
+            try
+            {
+                db.Connect();
+                db.ChangePassword(password);
+            }
+            finally
+            {
+                db.Disconnect();
+            }
         }
     }
 }

@@ -124,7 +124,11 @@ namespace AlviMex
             using (var wc = new WebClient())
             {
                 var d = JsonConvert.DeserializeObject<ExchangeData>(await wc.DownloadStringTaskAsync(address));
-                d.Date = date;
+                if (d?.Rates == null || d.BaseCurrency == null)
+                {
+                    throw new JalreZoException($"Can not download exchange values for {date:yyyy.MM.dd}");
+                }
+                d.Date = date.Date;
                 d.Rates[d.BaseCurrency] = 1M;
 
                 var p = this.list.SingleOrDefault(x => x.Date == date.Date);

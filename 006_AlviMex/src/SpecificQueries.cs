@@ -433,9 +433,10 @@ namespace AlviMex
             else
             {
                 parameters = new Dictionary<string, object> { ["@currency"] = currency };
-                // In currency mode, funds values for all accounts of the currency are summed per
-                // date.
-                query = "select f.date, sum(f.value), (select sum(t1.from_value) from transactions t1 where t1.from_account_id=a.id and t1.date=f.date), (select sum(t2.to_value) from transactions t2 where t2.to_account_id=a.id and t2.date=f.date) " +
+                // In currency mode, each account's latest funds value up to the date and the
+                // transactions of every account of the currency on that date are summed per date.
+                query = "select f.date, (select sum(f2.value) from funds f2, accounts a2 where f2.account_id=a2.id and a2.currency=@currency and f2.date=(select max(f3.date) from funds f3 where f3.account_id=a2.id and f3.date<=f.date)), " +
+                    "(select sum(t1.from_value) from transactions t1, accounts a1 where t1.from_account_id=a1.id and a1.currency=@currency and t1.date=f.date), (select sum(t2.to_value) from transactions t2, accounts a2 where t2.to_account_id=a2.id and a2.currency=@currency and t2.date=f.date) " +
                     "from funds f, accounts a where f.account_id=a.id and a.currency=@currency and " + cond + " group by f.date order by f.date";
                 var acc = dbOps.GetElement<long>("select id from accounts where currency=@currency order by id limit 1", -1, parameters);
                 // The factor comes from the lowest-id account in the currency; -1 means no such

@@ -1,6 +1,7 @@
 using LorsaRix.MelveRio;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -105,14 +106,14 @@ namespace AlviMex
                 // The amount range only applies inside an account filter, since it is scaled by
                 // that account's factor; for example 10 with factor 100 becomes 1000.
                 if (UseFromValue)
-                    sb.AppendFormat("(t.from_value>={0} and t.from_value<={1}) {2} ", FromValueFrom * factors[FromAccount.Id], FromValueTo * factors[FromAccount.Id], op);
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "(t.from_value>={0} and t.from_value<={1}) {2} ", FromValueFrom * factors[FromAccount.Id], FromValueTo * factors[FromAccount.Id], op);
             }
 
             if (UseToAccount)
             {
                 sb.AppendFormat("t.to_account_id={0} {1} ", ToAccount.Id, op);
                 if (UseToValue)
-                    sb.AppendFormat("(t.to_value>={0} and t.to_value<={1}) {2} ", ToValueFrom * factors[ToAccount.Id], ToValueTo * factors[ToAccount.Id], op);
+                    sb.AppendFormat(CultureInfo.InvariantCulture, "(t.to_value>={0} and t.to_value<={1}) {2} ", ToValueFrom * factors[ToAccount.Id], ToValueTo * factors[ToAccount.Id], op);
             }
 
             if (UseClass)

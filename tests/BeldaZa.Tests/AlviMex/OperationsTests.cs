@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -78,6 +79,7 @@ namespace BeldaZa.Tests.AlviMex
             Assert.Equal(guid, op.DbGuid);
             Assert.Contains(op.AccountCache, x => x.IsSpecial && x.Name == "INOUT");
             Assert.Contains("*Loan", op.ItemCache.Keys);
+            Assert.Empty(op.GetDbDescription());
             Assert.False(op.DataHasChanged);
         }
 
@@ -156,6 +158,18 @@ namespace BeldaZa.Tests.AlviMex
             var cash = op.AccountCache.Single(x => x.Name == "Cash");
             Assert.Equal(new[] { "Bread:40" }, Names(new TransactionFilter { UseDate = false, UseFromAccount = true, FromAccount = cash, UseFromValue = true, FromValueFrom = 35, FromValueTo = 50 }));
             Assert.Equal(new[] { "Salary:100", "Salary:500" }, Names(new TransactionFilter(op) { UseDate = false, UseToAccount = false, UseSubject = true, Subject = new NameId<long>("Salary", op.ItemCache["Salary"].Id) }));
+
+            // Fractional bounds on a machine whose culture writes a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(30.25m, op.TransactionList(new TransactionFilter { UseDate = false, UseFromAccount = true, FromAccount = cash, UseFromValue = true, FromValueFrom = 30.25m, FromValueTo = 35.5m }).Single().FromValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -168,6 +182,10 @@ namespace BeldaZa.Tests.AlviMex
             var s = op.GetStatistics(Acc(op, "Cash"), null, D1, D3);
             Assert.Equal(new[] { ("Bread", 70.25m, 0m), ("Salary", 0m, 100m) }, s.Select(x => (x.Item, x.FromValue, x.ToValue)));
             Assert.Equal(75.25m, op.GetStatistics(null, "EUR", D1, D3).Single(x => x.Item == "Bread").FromValue);
+
+            // Funds of the currency: both accounts' balances and movements on each date.
+            var funds = op.GetFundsViewList(null, "EUR", D1, D3);
+            Assert.Equal(new[] { (100m, 0m, 100m), (64.75m, 35.25m, 0m), (24.75m, 40m, 0m) }, funds.Select(x => (x.Available, x.Output, x.Input)));
         }
 
         [Fact]
