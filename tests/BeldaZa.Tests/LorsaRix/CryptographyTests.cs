@@ -24,6 +24,20 @@ namespace BeldaZa.Tests.LorsaRix
         }
 
         [Fact]
+        public void TrimmedOutputStillDecrypts()
+        {
+            Cryptography.TrimTrailingEq = true;
+            try
+            {
+                var crt = new Cryptography("password", "app-guid");
+                var enc = crt.Encrypt("secret text"); // one block: base64 of 16 bytes ends in "=="
+                Assert.DoesNotContain("=", enc);
+                Assert.Equal("secret text", crt.Decrypt(enc));
+            }
+            finally { Cryptography.TrimTrailingEq = false; }
+        }
+
+        [Fact]
         public void AnotherPasswordDoesNotGiveTheTextBack()
         {
             var enc = new Cryptography("password", "app-guid").Encrypt("secret text");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using LorsaRix.MelveRio;
 using Xunit;
@@ -11,6 +12,13 @@ namespace BeldaZa.Tests.LorsaRix
         public void ReduceTextLowersAndStripsPunctuationSpacesAndAccents()
         {
             Assert.Equal("hello world", "  Héllo,   Wörld! ".ReduceText());
+        }
+
+        [Fact]
+        public void DSODBReadsPropertiesNamedByKeys()
+        {
+            var row = new { UserId = 7, Name = "a" };
+            Assert.Equal(new Dictionary<string, object> { ["UserId"] = 7, ["Name"] = "a" }, ExtensionMethods.DSODB(row, "@userId", "name"));
         }
 
         [Theory]
@@ -57,6 +65,9 @@ namespace BeldaZa.Tests.LorsaRix
             Assert.True(ExtensionMethods.IsValidPath(Path.Combine(tmp, "sub", "a.txt")));
             Assert.False(ExtensionMethods.IsValidPath(Path.Combine(tmp, new string('a', ExtensionMethods.MaxFilenameLength + 1))));
             Assert.False(ExtensionMethods.IsValidPath("a\0b"));
+            var root = Path.GetPathRoot(tmp);
+            Assert.True(ExtensionMethods.IsValidPath(root));
+            Assert.False(ExtensionMethods.IsValidPath(root + new string('a', ExtensionMethods.MaxFilenameLength + 1)));
 
             var f = Path.Combine(tmp, "x", "a.txt");
             Assert.True(ExtensionMethods.AreFilesTheSame(f, Path.Combine(tmp, "x", "y", "..", "a.txt")));

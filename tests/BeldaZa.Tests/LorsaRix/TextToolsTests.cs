@@ -56,6 +56,9 @@ namespace BeldaZa.Tests.LorsaRix
         {
             Assert.Equal("a\nb\n", new EndOfLineProcessor("a\r\nb\r\n").ConvertTo(EOL.Unix).Text);
             Assert.Equal("a\r\nb\r\nc\r\n", new EndOfLineProcessor("a\r\nb\nc\r").ConvertTo(EOL.Windows).Text);
+            Assert.Equal("a\n\nb", new EndOfLineProcessor("a\r\r\nb").ConvertTo(EOL.Unix).Text);
+            Assert.Equal("a\r\rb", new EndOfLineProcessor("a\r\n\nb").ConvertTo(EOL.Macintosh).Text);
+            Assert.Equal(new[] { " ", " " }, new EndOfLineProcessor(" \n ").ConvertTo(EOL.Windows).Split(SplitBy.Line)); // blank text
         }
 
         [Fact]
@@ -76,6 +79,7 @@ namespace BeldaZa.Tests.LorsaRix
             Assert.Equal("a\r\n\r\nb\r\nc\r\n\r\n", new EndOfLineProcessor(lines, EOL.Windows, SplitBy.Paragraph).Text);
             Assert.Equal("a b\nc ", new EndOfLineProcessor(lines, EOL.Unix, SplitBy.Word).Text);
             Assert.Equal(EndOfLineProcessor.GetLocalLineEnding(), new EndOfLineProcessor(lines).Eol);
+            Assert.Equal(new[] { "" }, new EndOfLineProcessor((string[])null, EOL.Unix).Split(SplitBy.Paragraph));
         }
     }
 

@@ -772,10 +772,11 @@ namespace LorsaRix.MelveRio
                 throw new ArgumentNullException("Can not encrypt empty string");
 
             var sb = new System.Text.StringBuilder();
-            var parts = msg.Splice(_maxMessagelength);
-            foreach (var item in parts)
+            // Parts are cut by UTF-8 bytes, as the RSA limit counts bytes, not characters.
+            var bytes = System.Text.Encoding.UTF8.GetBytes(msg);
+            for (int i = 0; i < bytes.Length; i += _maxMessagelength)
             {
-                sb.Append(Convert.ToBase64String(Rsa.Encrypt(System.Text.Encoding.UTF8.GetBytes(item), false)));
+                sb.Append(Convert.ToBase64String(Rsa.Encrypt(bytes[i..Math.Min(i + _maxMessagelength, bytes.Length)], false)));
                 sb.Append(",");
             }
 
@@ -794,14 +795,15 @@ namespace LorsaRix.MelveRio
             if (string.IsNullOrEmpty(enc))
                 throw new ArgumentNullException("Can not decrypt empty string");
 
-            var sb = new System.Text.StringBuilder();
+            var bytes = new List<byte>();
             var msgs = enc.Split(',');
             foreach (var msg in msgs)
             {
-                sb.Append(System.Text.Encoding.UTF8.GetString(Rsa.Decrypt(Convert.FromBase64String(msg), false)));
+                // A part may end inside a character, so the bytes are decoded only once joined.
+                bytes.AddRange(Rsa.Decrypt(Convert.FromBase64String(msg), false));
             }
             
-            return sb.ToString();
+            return System.Text.Encoding.UTF8.GetString(bytes.ToArray());
         }
 
         /// <summary>
@@ -833,7 +835,10 @@ namespace LorsaRix.MelveRio
             if (string.IsNullOrEmpty(sgn))
                 return false; // Do not throw exception because the signature param maybe got from the outside...
 
-            return Rsa.VerifyData(System.Text.Encoding.UTF8.GetBytes(msg), new System.Security.Cryptography.SHA1CryptoServiceProvider(), Convert.FromBase64String(sgn));
+            var sgnBytes = new byte[sgn.Length];
+            if (!Convert.TryFromBase64String(sgn, sgnBytes, out int sgnLength))
+                return false; // Not Base64, so no valid signature either
+            return Rsa.VerifyData(System.Text.Encoding.UTF8.GetBytes(msg), new System.Security.Cryptography.SHA1CryptoServiceProvider(), sgnBytes[..sgnLength]);
         }
 
         /// <summary>

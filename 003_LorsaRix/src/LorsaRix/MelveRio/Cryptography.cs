@@ -216,7 +216,7 @@ namespace LorsaRix.MelveRio
 		/// <summary>
 		/// Decrypts a string encrypted with AES using the keys provided
 		/// at initialization. Throws a FormatException if the input is not
-		/// valid base64.
+		/// valid base64 (trailing equal signs may be missing).
 		/// </summary>
 		/// <param name="input">string to decypt</param>
 		/// <returns>decypted string</returns>
@@ -250,7 +250,7 @@ namespace LorsaRix.MelveRio
 			{
 				return "";
 			}
-			using var memoryStream = new MemoryStream(Convert.FromBase64String(input));
+			using var memoryStream = new MemoryStream(Convert.FromBase64String(input.PadRight(input.Length + (4 - input.Length % 4) % 4, '=')));
 			using var aes = new AesCryptoServiceProvider();
 			byte[] buffer;
 

@@ -88,15 +88,12 @@ namespace LorsaRix.MelveRio
         {
             // NA means the platform's Environment.NewLine style is used.
             Eol = eol == EOL.NA ? GetLocalLineEnding() : eol;
+            BuildRegexp();
 
             if (sl == null) {
                 Text = "";
             }
             else {
-                // With null input the regexes are never built, so Split by Line or Paragraph on
-                // such an instance would use a null regex.
-                BuildRegexp();
-
                 if (!EolValues.TryGetValue(Eol, out string splitter))
                 {
                     throw new NotImplementedException($"Invalid option: {Eol}");
@@ -164,11 +161,12 @@ namespace LorsaRix.MelveRio
                         // \n are replaced.
                         return _isUnix.Replace(_isMac.Replace(s, value), value);
 
+                    // Lone endings are replaced first, so no new \r\n pair is left behind.
                     case EOL.Unix:
-                        return _isMac.Replace(_isWindows.Replace(s, value), value);
+                        return _isWindows.Replace(_isMac.Replace(s, value), value);
 
                     case EOL.Macintosh:
-                        return _isUnix.Replace(_isWindows.Replace(s, value), value);
+                        return _isWindows.Replace(_isUnix.Replace(s, value), value);
                 }
             }
 
@@ -183,12 +181,13 @@ namespace LorsaRix.MelveRio
 
         public EndOfLineProcessor ConvertTo(EOL requestedEol)
         {
-            // NA text has no endings, so it is simply relabelled.
-            if (requestedEol == Eol || Eol == EOL.NA) {
+            // NA text is relabelled when no concrete style is requested.
+            if (requestedEol == Eol || Eol == EOL.NA && !EolValues.ContainsKey(requestedEol)) {
                 return new EndOfLineProcessor(Text, requestedEol);
             }
 
-            if (Eol == EOL.Mixed) {
+            // Whitespace-only NA text may still hold endings of any style.
+            if (Eol == EOL.Mixed || Eol == EOL.NA) {
                 return new EndOfLineProcessor(CleanEol(Text, requestedEol), requestedEol);
             }
 

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Globalization;
+using System.Reflection;
 
 namespace LorsaRix.MelveRio
 {
@@ -97,11 +98,10 @@ namespace LorsaRix.MelveRio
             if (keys.Length > 0)
                 foreach (string k in keys)
                 {
-                    // '@' is stripped and the key goes through Capitalize, which lowercases
-                    // everything after the first letter, so "@userId" looks up "Userid".
-                    // GetProperty returns null for an unknown name, and the next line then throws
-                    // NullReferenceException.
-                    var pi = t.GetProperty(k.Replace("@","").Capitalize());
+                    // '@' is stripped and the name is looked up ignoring case, so "@userId" finds
+                    // "UserId". GetProperty returns null for an unknown name, and the next line
+                    // then throws NullReferenceException.
+                    var pi = t.GetProperty(k.Replace("@","").Capitalize(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.IgnoreCase);
                     d[pi.Name] = pi.GetValue(o, null);
                 }
             else
@@ -247,10 +247,10 @@ namespace LorsaRix.MelveRio
         /// <returns></returns>
         public static string ReduceText(this string s)
         {
-            // This removes multiple spaces between words
-            var sres = extraSpaceReg.Value.Replace(s.Trim(), " ");
             // Remove punctuation
-            sres = nonWReg.Value.Replace(sres, "");
+            var sres = nonWReg.Value.Replace(s, "");
+            // This removes multiple spaces between words, also those the punctuation stood between
+            sres = extraSpaceReg.Value.Replace(sres.Trim(), " ");
             // Remove diacritics
             sres = sres.RemoveDiacritics();
             // To Lower
@@ -480,7 +480,7 @@ namespace LorsaRix.MelveRio
             {
                 return false;
             }
-            p = p.Remove(0, 2); // We remove the Drive, for example "C:"
+            p = p.Remove(0, Path.GetPathRoot(p).Length); // We remove the root, for example "C:\" or "/"
 
             // We check the directory scructure, also checks valid filename
             return p.Split(new[] {Path.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries).All(IsValidFilename);

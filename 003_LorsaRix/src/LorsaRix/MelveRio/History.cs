@@ -239,15 +239,15 @@ namespace LorsaRix.MelveRio
             return oldest;
         }
         /// <summary>
-        /// An existing value only gets its date refreshed. Otherwise, when the list is at its
-        /// limit, the oldest item is evicted before the new one is added.
+        /// An existing value only gets its date refreshed. Otherwise, when the list is at or over
+        /// its limit, the oldest item is evicted before the new one is added.
         /// </summary>
         void AddOne(T o)
         {
             if (JustTouch(o))
                 return;
 
-            if (Items.Count == maxSize)
+            if (Items.Count >= maxSize)
             {
                 var olderItem = OldestItem();
                 if (olderItem != null)

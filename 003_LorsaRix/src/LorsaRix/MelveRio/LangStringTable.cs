@@ -220,7 +220,7 @@ namespace LorsaRix.MelveRio
         {
             var resl = new List<Language>();
             // Lists files named ExeName.xx.txt, matched ignoring case.
-            var rc = new RegexCaptures(ExeName + @"\.(\w{2})\.txt", RegexOptions.IgnoreCase);
+            var rc = new RegexCaptures("^" + Regex.Escape(ExeName) + @"\.(\w{2})\.txt$", RegexOptions.IgnoreCase);
             var sysCultList = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
 
             foreach (var f in Directory.EnumerateFiles(languageFilesDirectory))
