@@ -137,8 +137,7 @@ namespace LorsaRix.JalreZoCloudServices
             };
             StringOps.AddRange(cc.OtherEmails, mc.EmailAddresses?.Where(x => x.Address != cc.Email).Select(x => x.Address));
             var otherPhones = (mc.HomePhones?.Select(FormatPhone)?.ToList() ?? new List<string>());
-            // AddRange throws if BusinessPhones is null.
-            otherPhones.AddRange(mc.BusinessPhones?.Select(FormatPhone));
+            StringOps.AddRange(otherPhones, mc.BusinessPhones?.Select(FormatPhone));
             StringOps.AddRange(cc.OtherPhones, otherPhones.Where(x => x != cc.Mobile && x != cc.Phone).Distinct());
             return cc;
         }
@@ -456,8 +455,8 @@ namespace LorsaRix.JalreZoCloudServices
                 patch.LastModifiedDateTime = cc.ChangeDate;
             }
             // The main email is added as "" when missing, so an empty Email doesn't count as a
-            // change by itself. Throws if mc.EmailAddresses is null.
-            if (!StringOps.SameContents(cc.OtherEmails.Union(new[] { cc.Email ?? "" }), mc.EmailAddresses.Select(x => x.Address)))
+            // change by itself.
+            if (!StringOps.SameContents(cc.OtherEmails.Union(new[] { cc.Email ?? "" }), mc.EmailAddresses?.Select(x => x.Address)))
             {
                 var emails = new List<Microsoft.Graph.EmailAddress>();
                 if (!string.IsNullOrEmpty(cc.Email))
@@ -485,8 +484,7 @@ namespace LorsaRix.JalreZoCloudServices
             }
             if (string.IsNullOrEmpty(cc.ImportantDates))
             {
-                // patch is new, so patch.Birthday is always null here. This branch and the
-                // comparison at the end never compare against mc.Birthday.
+                // patch is new, so patch.Birthday is always null here.
                 if (patch.Birthday.HasValue) patch.Birthday = null;
             }
             else
@@ -513,7 +511,7 @@ namespace LorsaRix.JalreZoCloudServices
                         }
                     }
                 }
-                if (birthday.HasValue && (!patch.Birthday.HasValue || patch.Birthday != birthday.Value))
+                if (birthday.HasValue && mc.Birthday?.Date != birthday.Value.Date)
                 {
                     patch.Birthday = birthday.Value;
                 }
@@ -649,8 +647,9 @@ namespace LorsaRix.JalreZoCloudServices
             ge.HtmlLink = ce.Url;
             if (ce.AllDay)
             {
-                // All-day events get the same start and end date, and EndDate is ignored.
-                ge.Start.Date = ge.End.Date = ce.StartDate.ToString("yyyy-MM-dd");
+                // The end date is exclusive: EndDate when it is after the start day, else the next day.
+                ge.Start.Date = ce.StartDate.ToString("yyyy-MM-dd");
+                ge.End.Date = (ce.EndDate?.Date > ce.StartDate.Date ? ce.EndDate.Value : ce.StartDate.AddDays(1)).ToString("yyyy-MM-dd");
                 ge.Start.DateTime = null;
                 ge.End.DateTime = null;
             }
@@ -659,8 +658,8 @@ namespace LorsaRix.JalreZoCloudServices
                 ge.Start.DateTime = ce.StartDate;
                 ge.End.DateTime = ce.EndDate;
                 // The event's zone comes from the machine's local zone, mapped from its Windows
-                // name to IANA with the "001" default territory.
-                ge.Start.TimeZone = ge.End.TimeZone = tParser.WindowsToIana(TimeZoneInfo.Local.StandardName, "001");
+                // id to IANA with the "001" default territory (an IANA id off Windows is kept).
+                ge.Start.TimeZone = ge.End.TimeZone = tParser.WindowsToIana(TimeZoneInfo.Local.Id, "001");
                 ge.Start.Date = ge.End.Date = null;
             }
             ge.Recurrence = null;

@@ -497,14 +497,21 @@ namespace LorsaRix.JalreZoCloudServices
             }
 
             FilesResource.ListRequest fileListRequest = driveService.Files.List();
-            // Only the first page of results is read, so large folders may be listed only in part.
-            // Items carry id and name only, without times or size.
+            // Every page of results is read, following NextPageToken. Items carry id and name only,
+            // without times or size.
             fileListRequest.Q = "'" + EscapeQueryValue(parentId) + "' in parents and trashed=false";
-            fileListRequest.Fields = "files(id, name, mimeType)";
+            fileListRequest.Fields = "nextPageToken, files(id, name, mimeType)";
             FileList response = await fileListRequest.ExecuteAsync();
+            var files = response.Files.ToList();
+            while (!string.IsNullOrEmpty(response.NextPageToken))
+            {
+                fileListRequest.PageToken = response.NextPageToken;
+                response = await fileListRequest.ExecuteAsync();
+                files.AddRange(response.Files);
+            }
 
             List <ItemInfo>result = new List<ItemInfo>();
-            foreach (GoogleFile gf in response.Files)
+            foreach (GoogleFile gf in files)
             {
                 if (gf.MimeType == FolderMimeType)
                 {
@@ -547,14 +554,9 @@ namespace LorsaRix.JalreZoCloudServices
         {
             DriveService driveService = await GetDriveService();
 
-            // An existing file at the target path is deleted before the new upload, so the path
-            // keeps a single copy. If the upload then fails, the old file is already gone.
+            // An existing file at the target path is deleted once the new upload has succeeded, so
+            // the path keeps a single copy and a failed upload leaves the old file in place.
             CommonFileInfo remoteFileInfo = await GetFileInfo(path);
-            if (!string.IsNullOrEmpty(remoteFileInfo?.Id))
-            {
-                FilesResource.DeleteRequest deleteFileRequest = driveService.Files.Delete(remoteFileInfo.Id);
-                await deleteFileRequest.ExecuteAsync();
-            }
 
             (string parent, string file) = _pathFixer.Split(path);
             // An empty folder id, or a parent folder that is not found, leaves Parents unset, and
@@ -578,9 +580,18 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 FilesResource.CreateMediaUpload request = driveService.Files.Create(body, stream, mimeType);
                 request.Fields = "id";
-                // UploadAsync reports failure through its returned progress, not by throwing, so
-                // after a failed upload ResponseBody can be null here.
-                await request.UploadAsync();
+                // UploadAsync reports failure through its returned progress, not by throwing.
+                Google.Apis.Upload.IUploadProgress progress = await request.UploadAsync();
+                if (progress.Status == Google.Apis.Upload.UploadStatus.Failed)
+                {
+                    throw new InvalidOperationException("Upload failed");
+                }
+
+                if (!string.IsNullOrEmpty(remoteFileInfo?.Id))
+                {
+                    FilesResource.DeleteRequest deleteFileRequest = driveService.Files.Delete(remoteFileInfo.Id);
+                    await deleteFileRequest.ExecuteAsync();
+                }
                 return request.ResponseBody.Id;
             }
         }

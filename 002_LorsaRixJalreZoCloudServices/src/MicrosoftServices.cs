@@ -129,9 +129,7 @@ namespace LorsaRix.JalreZoCloudServices
         {
             try
             {
-                // The calendarId argument is ignored; this always reads the signed-in user's
-                // default calendar.
-                return CommonConverters.FromCloud(await Client.Me.Calendar.Request().GetAsync());
+                return CommonConverters.FromCloud(await Client.Me.Calendars[calendarId].Request().GetAsync());
             }
             catch (ServiceException x)
             {
@@ -144,15 +142,14 @@ namespace LorsaRix.JalreZoCloudServices
 
         public override async Task<CommonCalendar> CreateCalendar(CommonCalendar cc)
         {
-            return CommonConverters.FromCloud(await Client.Me.Calendar.Request().CreateAsync(CommonConverters.ToMicrosoftCalendar(cc)));
+            return CommonConverters.FromCloud(await Client.Me.Calendars.Request().AddAsync(CommonConverters.ToMicrosoftCalendar(cc)));
         }
 
         public override async Task<List<CommonEvent>> GetEvents(string calendarId)
         {
             var cevents = new List<CommonEvent>();
-            // Only the default calendar is read, whatever calendarId is; each page's
-            // NextPageRequest is followed until it is null, so all events are returned.
-            var mevents = await Client.Me.Calendar.Events.Request().GetAsync();
+            // Each page's NextPageRequest is followed until it is null, so all events are returned.
+            var mevents = await Client.Me.Calendars[calendarId].Events.Request().GetAsync();
             do
             {
                 foreach (var mevent in mevents)
@@ -320,9 +317,15 @@ namespace LorsaRix.JalreZoCloudServices
 
         public override async Task<List<ItemInfo>> ListFolder(string path)
         {
-            // Only the first page of children is returned; further pages are not fetched.
+            // Every page of children is read, following NextPageRequest until it is null.
             var children = await Client.Me.Drive.Root.ItemWithPath(path).Children.Request().GetAsync();
-            return children.Select(x => new ItemInfo
+            var all = children.ToList();
+            while (children.NextPageRequest != null)
+            {
+                children = await children.NextPageRequest.GetAsync();
+                all.AddRange(children);
+            }
+            return all.Select(x => new ItemInfo
             {
                 Path = path + (path.EndsWith("/") ? "" : "/") + x.Name,
                 Id = x.Id

@@ -66,9 +66,8 @@ namespace LorsaRix.JalreZoCloudServices
             if (!args.HasStateChanged)
                 return;
 
-            // A path with no directory part is never written, so such a cache stays in memory
-            // only.
-            string cacheDir = Path.GetDirectoryName(cacheFilePath);
+            // A bare file name is taken from the current folder, as the read above takes it.
+            string cacheDir = Path.GetDirectoryName(Path.GetFullPath(cacheFilePath));
             if (String.IsNullOrEmpty(cacheDir))
                 return;
 

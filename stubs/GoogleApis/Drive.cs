@@ -20,7 +20,7 @@ namespace Google.Apis.Drive.v3.Data
         public long? Size { get; set; } public bool? Trashed { get; set; }
     }
 
-    public class FileList { public IList<File> Files { get; set; } = new List<File>(); }
+    public class FileList { public IList<File> Files { get; set; } = new List<File>(); public string NextPageToken { get; set; } }
 }
 
 namespace Google.Apis.Drive.v3
@@ -45,6 +45,7 @@ namespace Google.Apis.Drive.v3
     {
         private const string FolderMimeType = "application/vnd.google-apps.folder";
         private const string Index = "drive";
+        private const int PageSize = 100;
         // One clause of a query: '<id>' in parents, or field=value; quoted values use \\ and \' escapes.
         private static readonly Regex Clause = new Regex(@"\G\s*(?:'((?:[^'\\]|\\.)*)'\s+in\s+parents|(\w+)\s*=\s*(?:'((?:[^'\\]|\\.)*)'|(true|false)))\s*(?:and\s+|$)");
 
@@ -55,6 +56,7 @@ namespace Google.Apis.Drive.v3
         {
             public string Q { get; set; }
             public string Fields { get; set; }
+            public string PageToken { get; set; }
         }
 
         public class CreateRequest : ClientServiceRequest<Data.File>
@@ -117,12 +119,18 @@ namespace Google.Apis.Drive.v3
             UploadStatus IUploadProgress.Status => status == DownloadStatus.Completed ? UploadStatus.Completed : UploadStatus.Failed;
         }
 
+        /// <summary>The matching files a page of 100 at a time, the service's default; the page token is the offset.</summary>
         public ListRequest List()
         {
             return service.Request(new ListRequest(), r =>
             {
                 Func<Data.File, bool> match = Parse(r.Q);
-                return LocalCloud.Use(Index, (List<Data.File> files) => new Data.FileList { Files = files.Where(match).ToList() });
+                int skip = string.IsNullOrEmpty(r.PageToken) ? 0 : int.TryParse(r.PageToken, out int n) ? n : throw service.Error("Invalid Value: pageToken");
+                return LocalCloud.Use(Index, (List<Data.File> files) =>
+                {
+                    List<Data.File> all = files.Where(match).ToList();
+                    return new Data.FileList { Files = all.Skip(skip).Take(PageSize).ToList(), NextPageToken = all.Count > skip + PageSize ? (skip + PageSize).ToString() : null };
+                });
             });
         }
 

@@ -51,8 +51,9 @@ namespace Microsoft.Graph
 
     public class UserRequestBuilder(GraphServiceClient client)
     {
-        public CollectionRequestBuilder<Calendar> Calendars => new CollectionRequestBuilder<Calendar>(client, "/me/calendars", "calendars");
-        public CalendarRequestBuilder Calendar => new CalendarRequestBuilder(client);
+        public CalendarCollectionRequestBuilder Calendars => new CalendarCollectionRequestBuilder(client);
+        public CalendarRequestBuilder Calendar => new CalendarRequestBuilder(client, "/me/calendar", null);
+        /// <summary>The default calendar's events.</summary>
         public CollectionRequestBuilder<Event> Events => new CollectionRequestBuilder<Event>(client, "/me/events", "events");
         public CollectionRequestBuilder<Contact> Contacts => new CollectionRequestBuilder<Contact>(client, "/me/contacts", "contacts");
         public DriveRequestBuilder Drive => new DriveRequestBuilder(client, "/me/drive");
@@ -61,11 +62,17 @@ namespace Microsoft.Graph
             new RequestBuilder<SendMailRequest>(() => new SendMailRequest(client, message, saveToSentItems));
     }
 
-    #region Calendars, events, contacts (one JSON kind each)
-    /// <summary>The default calendar: the first of the kind "calendars".</summary>
-    public class CalendarRequestBuilder(GraphServiceClient client) : RequestBuilder<ItemRequest<Calendar>>(() => new ItemRequest<Calendar>(client, "/me/calendar", "calendars", null))
+    #region Calendars, events, contacts (one JSON kind each; events one per calendar)
+    /// <summary>A calendar by id, or for a null id the default calendar (the first of the kind "calendars").</summary>
+    public class CalendarRequestBuilder(GraphServiceClient client, string url, string id) : RequestBuilder<ItemRequest<Calendar>>(() => new ItemRequest<Calendar>(client, url, "calendars", id))
     {
-        public CollectionRequestBuilder<Event> Events => new CollectionRequestBuilder<Event>(client, "/me/calendar/events", "events");
+        public CollectionRequestBuilder<Event> Events => new CollectionRequestBuilder<Event>(client, url + "/events", StandInStore.EventsKind(id));
+    }
+
+    public class CalendarCollectionRequestBuilder(GraphServiceClient client)
+        : RequestBuilder<CollectionRequest<Calendar>>(() => new CollectionRequest<Calendar>(client, "/me/calendars", "calendars", 0))
+    {
+        public CalendarRequestBuilder this[string id] => new CalendarRequestBuilder(client, "/me/calendars/" + id, id);
     }
 
     public class CollectionRequestBuilder<T>(GraphServiceClient client, string url, string kind)
@@ -141,8 +148,8 @@ namespace Microsoft.Graph
             return true;
         });
 
-        /// <summary>Creates a new item of the kind (used on /me/calendar to create a calendar).</summary>
-        public Task<T> CreateAsync(T item) => new CollectionRequest<T>(client, url, kind, 0).AddAsync(item);
+        /// <summary>A PUT on the item (e.g. /me/calendar), which the service refuses: items are added to their collection.</summary>
+        public Task<T> CreateAsync(T item) => client.Send<T>("PUT", url, () => throw StandInStore.Error("invalidRequest", "The item cannot be created here: " + url));
     }
     #endregion
 
@@ -197,17 +204,29 @@ namespace Microsoft.Graph
         });
     }
 
-    public class DriveItemChildrenRequest(GraphServiceClient client, string url, string path)
+    public class DriveItemChildrenCollectionPage : System.Collections.Generic.List<DriveItem>
     {
-        /// <summary>All children, by name, on one page.</summary>
-        public Task<CollectionPage<DriveItem>> GetAsync() => client.Send("GET", url, () =>
+        /// <summary>Null on the last page.</summary>
+        public DriveItemChildrenRequest NextPageRequest { get; internal set; }
+    }
+
+    public class DriveItemChildrenRequest(GraphServiceClient client, string url, string path, int skip = 0)
+    {
+        private const int PageSize = 200;
+
+        /// <summary>The children by name, a page of 200 at a time, as the service pages them.</summary>
+        public Task<DriveItemChildrenCollectionPage> GetAsync() => client.Send("GET", url + "?$skip=" + skip, () =>
         {
             var rel = StandInStore.Relative(path);
             var full = StandInStore.Full(rel, true);
-            var page = new CollectionPage<DriveItem>();
+            var page = new DriveItemChildrenCollectionPage();
             if (Directory.Exists(full))
-                page.AddRange(new DirectoryInfo(full).EnumerateFileSystemInfos().OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase)
-                    .Select(x => StandInStore.Item(rel == "" ? x.Name : rel + "/" + x.Name)));
+            {
+                var all = new DirectoryInfo(full).EnumerateFileSystemInfos().OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
+                page.AddRange(all.Skip(skip).Take(PageSize).Select(x => StandInStore.Item(rel == "" ? x.Name : rel + "/" + x.Name)));
+                if (all.Count > skip + PageSize)
+                    page.NextPageRequest = new DriveItemChildrenRequest(client, url, path, skip + PageSize);
+            }
             return page;
         });
 

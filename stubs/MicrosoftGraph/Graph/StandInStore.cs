@@ -11,8 +11,8 @@ namespace Microsoft.Graph
 {
     /// <summary>
     /// The folder named by CLOUD_STANDIN_DIR (default: cloud-stand-in under the temp folder), subfolder microsoft, so
-    /// two copies of a program share one cloud. The drive is the real directory tree "drive"; calendars, events,
-    /// contacts and sent mail are one JSON array file each.
+    /// two copies of a program share one cloud. The drive is the real directory tree "drive"; calendars, each
+    /// calendar's events, contacts and sent mail are one JSON array file each.
     /// </summary>
     internal static class StandInStore
     {
@@ -44,6 +44,18 @@ namespace Microsoft.Graph
                 Save(kind, all);
             }
             return all;
+        }
+
+        /// <summary>The kind holding a calendar's events: "events" for the default calendar (a null id or the first one's), else "events-" + id.</summary>
+        internal static string EventsKind(string calendarId)
+        {
+            lock (Gate)
+            {
+                var calendars = Load("calendars");
+                if (calendarId != null && !calendars.Any(x => (string)x["Id"] == calendarId))
+                    throw NotFound("/me/calendars/" + calendarId);
+                return calendarId == null || calendarId == (string)calendars[0]["Id"] ? "events" : "events-" + calendarId;
+            }
         }
 
         internal static void Save(string kind, JArray all)

@@ -75,6 +75,37 @@ namespace BeldaZa.Tests.Cloud
         }
 
         [Fact]
+        public void MicrosoftContactWithoutListsIsReadAndPatched()
+        {
+            var mc = new Microsoft.Graph.Contact { GivenName = "Ann", HomePhones = new[] { "0264 111" } };
+            CommonContact cc = CommonConverters.FromCloud(mc);
+            Assert.Equal("0264111", cc.Phone);
+            cc.Email = "ann@example.com";
+            cc.ImportantDates = "birthday - 1990.11.24";
+            Microsoft.Graph.Contact patch = cc.CreateContactPatch(mc);
+            Assert.Equal(new[] { "ann@example.com" }, patch.EmailAddresses.Select(x => x.Address));
+            Assert.Equal(new DateTime(1990, 11, 24), patch.Birthday?.Date);
+        }
+
+        [Fact]
+        public void TimedGoogleEventTakesTheLocalZone()
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "America/Phoenix");
+                TimeZoneInfo.ClearCachedData();
+                var ev = new CommonEvent { StartDate = new DateTime(2025, 7, 1, 9, 0, 0), EndDate = new DateTime(2025, 7, 1, 10, 0, 0) };
+                Assert.Equal("America/Phoenix", ev.ToGoogleEvent().Start.TimeZone);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void MailMessageEncodesWithAttachment()
         {
             string file = Path.Combine(Directory.CreateTempSubdirectory("mail").FullName, "report.txt");

@@ -50,6 +50,10 @@ namespace BeldaZa.Tests.Cloud
             Assert.False(await cs.DeleteFile(folder + "a.bin"));
             Assert.Null(await cs.GetFileInfo("/Nowhere/a.bin"));
             Assert.Empty(await cs.ListFolder(folder));
+
+            foreach (int i in Enumerable.Range(0, 201))
+                await cs.Upload(local, folder + i + ".bin");
+            Assert.Equal(201, (await cs.ListFolder(folder)).Count);
         }
 
         [Fact]
@@ -71,6 +75,23 @@ namespace BeldaZa.Tests.Cloud
             Assert.Equal(("Rent", ev.StartDate, ev.EndDate, 30), (back.Name, back.StartDate, back.EndDate, back.AlarmLeadTime));
             Assert.Equal((RecurrenceType.Monthly, null, "1"), (back.Frequency.Recurrence, back.Frequency.RecurrenceParam1, back.Frequency.RecurrenceParam2));
             Assert.Null(await cs.GetEvent("primary", "missing"));
+
+            var trip = new CommonEvent { Name = "Trip", AllDay = true, StartDate = new DateTime(2025, 3, 1), EndDate = new DateTime(2025, 3, 4) };
+            Assert.Equal(trip.EndDate, (await cs.GetEvent("primary", (await cs.CreateEvent("primary", trip)).Id)).EndDate);
+        }
+
+        [Fact]
+        public async Task MicrosoftCalendarsAreAddressedById()
+        {
+            var ms = (MicrosoftServices)Create(CloudType.Microsoft);
+            CommonCalendar trips = await ms.CreateCalendar(new CommonCalendar { Name = "Trips" });
+            Assert.Contains(await ms.GetCalendarList(), x => x.Id == trips.Id && x.Name == "Trips");
+            Assert.Equal("Trips", (await ms.GetCalendar(trips.Id)).Name);
+
+            await ms.Client.Me.Events.Request().AddAsync(new Microsoft.Graph.Event { Subject = "Rent" });
+            string main = (await ms.GetCalendarList()).First(x => x.Id != trips.Id).Id;
+            Assert.Contains(await ms.GetEvents(main), x => x.Name == "Rent");
+            Assert.Empty(await ms.GetEvents(trips.Id));
         }
     }
 }
