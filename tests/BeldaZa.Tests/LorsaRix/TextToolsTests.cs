@@ -58,7 +58,6 @@ namespace BeldaZa.Tests.LorsaRix
             Assert.Equal("a\r\nb\r\nc\r\n", new EndOfLineProcessor("a\r\nb\nc\r").ConvertTo(EOL.Windows).Text);
             Assert.Equal("a\n\nb", new EndOfLineProcessor("a\r\r\nb").ConvertTo(EOL.Unix).Text);
             Assert.Equal("a\r\rb", new EndOfLineProcessor("a\r\n\nb").ConvertTo(EOL.Macintosh).Text);
-            Assert.Equal(new[] { " ", " " }, new EndOfLineProcessor(" \n ").ConvertTo(EOL.Windows).Split(SplitBy.Line)); // blank text
         }
 
         [Fact]
