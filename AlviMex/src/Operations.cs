@@ -273,7 +273,7 @@ namespace AlviMex
         /// <summary>
         /// Account id -> (incoming sum, outgoing sum) of the day.
         /// </summary>
-        public Dictionary<long, (decimal dayStart, decimal dayEnd)> GetDaysTransactionList(DateTime day) => queries.GetDaysTransactionList(factors, day);
+        public Dictionary<long, (decimal input, decimal output)> GetDaysTransactionList(DateTime day) => queries.GetDaysTransactionList(factors, day);
         #endregion
 
         #region Views

@@ -271,10 +271,10 @@ namespace AlviMex
         /// The result holds one entry per account that had positive outgoing or incoming totals on
         /// the given calendar day, keyed by account id.
         /// </summary>
-        public Dictionary<long, (decimal dayStart, decimal dayEnd)> GetDaysTransactionList(
+        public Dictionary<long, (decimal input, decimal output)> GetDaysTransactionList(
             Dictionary<long, decimal> factors, DateTime day)
         {
-            var list = new Dictionary<long, (decimal dayStart, decimal dayEnd)>();
+            var list = new Dictionary<long, (decimal input, decimal output)>();
 
             // Column 2 tags the source: 0 for sums of outgoing values per from-account, 1 for sums
             // of incoming values per to-account. Accounts whose sum is zero or negative are
@@ -292,30 +292,30 @@ namespace AlviMex
                     // merged into the tuple stored by the first.
                     if (list.TryGetValue(id, out var value))
                     {
-                        // Outgoing totals go into dayEnd and incoming totals into dayStart. For
+                        // Outgoing totals go into output and incoming totals into input. For
                         // example, 1200 out and 500 in at factor 100 give (5, 12).
                         if (reader.GetInt32(2) == 0)
-                            value.dayEnd += reader.GetInt64(0) / factors[id];
+                            value.output += reader.GetInt64(0) / factors[id];
                         else
-                            value.dayStart += reader.GetInt64(0) / factors[id];
+                            value.input += reader.GetInt64(0) / factors[id];
                         // The tuple is a value copy, so it has to be written back after it is
                         // changed.
                         list[id] = value;
                     }
                     else
                     {
-                        decimal dayStart, dayEnd;
+                        decimal input, output;
                         if (reader.GetInt32(2) == 0)
                         {
-                            dayStart = 0;
-                            dayEnd = reader.GetInt64(0) / factors[id];
+                            input = 0;
+                            output = reader.GetInt64(0) / factors[id];
                         }
                         else
                         {
-                            dayStart = reader.GetInt64(0) / factors[id];
-                            dayEnd = 0;
+                            input = reader.GetInt64(0) / factors[id];
+                            output = 0;
                         }
-                        list.Add(id, (dayStart, dayEnd));
+                        list.Add(id, (input, output));
                     }
                 }
             return list;

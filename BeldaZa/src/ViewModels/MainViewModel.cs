@@ -61,7 +61,7 @@ namespace BeldaZa.ViewModels
             {
                 days.TryGetValue(a.Id, out var day);
                 AvailableList.Add(new Available { Account = a.Name, Value = a.Available });
-                RecentEntryList.Add(new RecentEntry { Account = a.Name, Input = day.dayStart, Output = day.dayEnd });
+                RecentEntryList.Add(new RecentEntry { Account = a.Name, Input = day.input, Output = day.output });
             }
         }
 
