@@ -168,9 +168,8 @@ namespace AlviMex
                 }
             }
 
-            var r = e;
             var delta = -1;
-            while ((!r.Rates.ContainsKey(from) || !r.Rates.ContainsKey(to)) && Math.Abs(delta) <= this.TryVicinity)
+            while ((!e.Rates.ContainsKey(from) || !e.Rates.ContainsKey(to)) && Math.Abs(delta) <= this.TryVicinity)
             {
                 e = this.list.SingleOrDefault(x => x.Date == d.AddDays(delta));
                 if (e == null)
@@ -181,11 +180,10 @@ namespace AlviMex
                         throw new JalreZoException($"Can not download exchange values for {d} ({delta})");
                     }
                 }
-                r = e;
                 delta = delta < 0 ? -delta : -delta - 1;
             }
 
-            return Convert(v, from, to, r);
+            return Convert(v, from, to, e);
         }
 
         public decimal Convert(decimal v, string from, string to, DateTime? date = null)
