@@ -204,8 +204,7 @@ namespace AlviMex
             var items = await service.ListFolder(remoteDir);
             foreach (var item in items)
             {
-                var match = string.Equals(Path.GetFileName(item.Path), filename, StringComparison.OrdinalIgnoreCase);
-                if (match)
+                if (string.Equals(Path.GetFileName(item.Path), filename, StringComparison.OrdinalIgnoreCase))
                 {
                     if (await service.DeleteFile(item.Path)) count++;
                 }
