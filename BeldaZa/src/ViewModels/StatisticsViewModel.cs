@@ -85,15 +85,15 @@ namespace BeldaZa.ViewModels
         {
             Category = g.Key,
             Class = (from e in ItemStatistics where string.Equals(e.Category, g.Key) select e.Class).First(),
-            FromValue = (decimal)g.Sum(e => e.FromValue),
-            ToValue = (decimal)g.Sum(e => e.ToValue),
+            FromValue = g.Sum(e => e.FromValue),
+            ToValue = g.Sum(e => e.ToValue),
         }).OrderBy(x => x.Category).ToList();
 
         public List<StatisticsView> ClassStatistics => ItemStatistics?.GroupBy(x => x.Class).Select(g => new StatisticsView
         {
             Class = g.Key,
-            FromValue = (decimal)g.Sum(e => e.FromValue),
-            ToValue = (decimal)g.Sum(e => e.ToValue),
+            FromValue = g.Sum(e => e.FromValue),
+            ToValue = g.Sum(e => e.ToValue),
         }).OrderBy(x => x.Class).ToList();
 
         public bool AccountStatistics { get => Get(false); set => Set(value); }
@@ -156,7 +156,7 @@ namespace BeldaZa.ViewModels
                     ? d.Take(MaxPieChartEntries - 1)
                         .Union(new[]
                         {
-                            new StatisticsView { Item = "*", FromValue = (decimal)d.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue), ToValue = (decimal)d.Skip(MaxPieChartEntries - 1).Sum(x => x.ToValue) },
+                            new StatisticsView { Item = "*", FromValue = d.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue), ToValue = d.Skip(MaxPieChartEntries - 1).Sum(x => x.ToValue) },
                         })
                         .ToList()
                     : d;
@@ -186,8 +186,8 @@ namespace BeldaZa.ViewModels
             .Select(g => new StatisticsView
             {
                 Category = g.Key,
-                FromValue = (decimal)g.Sum(e => e.FromValue),
-                ToValue = (decimal)g.Sum(e => e.ToValue),
+                FromValue = g.Sum(e => e.FromValue),
+                ToValue = g.Sum(e => e.ToValue),
             })
             .OrderByDescending(x => x.FromValue + x.ToValue).ToList();
 
