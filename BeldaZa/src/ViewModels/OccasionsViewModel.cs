@@ -64,7 +64,7 @@ namespace BeldaZa.ViewModels
             {
                 // The previous view is disposed before it is replaced. Any error from disposing is
                 // ignored so the new source is still set.
-                try { _gridVirtualizingItemsSource?.Dispose(); } catch (Exception _) { }
+                try { _gridVirtualizingItemsSource?.Dispose(); } catch (Exception) { }
                 _gridVirtualizingItemsSource = value;
                 NotifyPropertyChanged();
             }
