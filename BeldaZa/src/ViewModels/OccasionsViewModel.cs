@@ -387,7 +387,7 @@ namespace BeldaZa.ViewModels
         private async void AddSelectedTransaction()
         {
             bool itemAdded = false;
-            bool nothingSelected = false;
+            bool anySelected = false;
             // Notifications are held back while rows are inserted one by one, and turned back on
             // after the batch.
             SelectedTransactions.SupressNotification = true;
@@ -405,7 +405,7 @@ namespace BeldaZa.ViewModels
                 // Set as soon as any ticked row is seen. It picks the message at the end: a ticked
                 // row that was already in the occasion gives "Nothing added", and no ticked rows
                 // at all gives "Nothing selected".
-                nothingSelected = true;
+                anySelected = true;
 
                 // Ticks are cleared even for rows that were already in the occasion, so the source
                 // grid always comes back unticked.
@@ -420,9 +420,9 @@ namespace BeldaZa.ViewModels
                     // front of that record, so the list stays ordered by date and then
                     // description. && binds tighter than ||, so the date check alone is enough
                     // when the dates differ.
-                    var insertAfter = SelectedTransactions.FirstOrDefault(x => x.Date == transactionView.Date && string.Compare(x.Description, transactionView.Description, StringComparison.CurrentCulture) > 0 || x.Date > transactionView.Date);
-                    if (insertAfter != null)
-                        SelectedTransactions.Insert(SelectedTransactions.IndexOf(insertAfter), transactionView.Clone());
+                    var insertBefore = SelectedTransactions.FirstOrDefault(x => x.Date == transactionView.Date && string.Compare(x.Description, transactionView.Description, StringComparison.CurrentCulture) > 0 || x.Date > transactionView.Date);
+                    if (insertBefore != null)
+                        SelectedTransactions.Insert(SelectedTransactions.IndexOf(insertBefore), transactionView.Clone());
                     else
                         SelectedTransactions.Add(transactionView.Clone());
 
@@ -439,7 +439,7 @@ namespace BeldaZa.ViewModels
 
             if (itemAdded)
                 await CalculateTotalsAsync();
-            else if (nothingSelected)
+            else if (anySelected)
                 Alerts.Warning("Nothing added");
             else
                 Alerts.Warning("Nothing selected");
@@ -495,13 +495,13 @@ namespace BeldaZa.ViewModels
                 // Single throws unless exactly one account matches the record's account name when
                 // case is ignored.
                 string currency = App.Operations.AccountCache.Single(x => string.Equals(x.Name, t.Account, StringComparison.OrdinalIgnoreCase)).Currency;
-                var to = tmpTot.SingleOrDefault(x => string.Equals(x.Name, currency, StringComparison.OrdinalIgnoreCase));
+                var bucket = tmpTot.SingleOrDefault(x => string.Equals(x.Name, currency, StringComparison.OrdinalIgnoreCase));
                 // A missing bucket yields a null, so a new entry is started for the currency.
                 // Example: EUR 10 and EUR 5 give one entry of 15.
-                if (string.IsNullOrEmpty(to?.Name))
+                if (string.IsNullOrEmpty(bucket?.Name))
                     tmpTot.Add(new ObservableNameValue<decimal>(currency, t.Value));
                 else
-                    to.Value += t.Value;
+                    bucket.Value += t.Value;
 
                 // After a failed fetch, the per-currency totals keep accumulating, but no more
                 // conversions are tried for the grand total.
