@@ -145,21 +145,21 @@ namespace BeldaZa.ViewModels
             {
                 // Items are ordered by FromValue + ToValue descending so Take keeps the largest
                 // entries for the pie. The result is null until Generate has run.
-                var d = ItemStatistics?.Where(x => x.Category == SelectedCategory.Name)
+                var items = ItemStatistics?.Where(x => x.Category == SelectedCategory.Name)
                     .OrderByDescending(x => x.FromValue + x.ToValue).ToList();
 
                 // When a category has more than 10 items, the pie shows the 9 largest plus one "*"
                 // slice holding the rest, so at most 10 slices appear. The "*" slice sums both
                 // FromValue and ToValue of the folded items. With 14 items, items 10 to 14 are
                 // summed into "*".
-                return d?.Count > MaxPieChartEntries
-                    ? d.Take(MaxPieChartEntries - 1)
+                return items?.Count > MaxPieChartEntries
+                    ? items.Take(MaxPieChartEntries - 1)
                         .Union(new[]
                         {
-                            new StatisticsView { Item = "*", FromValue = d.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue), ToValue = d.Skip(MaxPieChartEntries - 1).Sum(x => x.ToValue) },
+                            new StatisticsView { Item = "*", FromValue = items.Skip(MaxPieChartEntries - 1).Sum(x => x.FromValue), ToValue = items.Skip(MaxPieChartEntries - 1).Sum(x => x.ToValue) },
                         })
                         .ToList()
-                    : d;
+                    : items;
             }
         }
 
