@@ -72,14 +72,14 @@ namespace LorsaRix.MelveRio
 
 			for (var j = 0; j <= firstLength; j++)
 				previousRow[j] = j;
-			char ch12 = default;
+			char lastSecondCh = default;
 			for (var i = 1; i <= secondLength; i++)
 			{
 				var secondI = second[i - 1];
 				currentRow[0] = i;
 				var from = Math.Max(i - secondLength - 1, 1);
 				var to = Math.Min(i + secondLength + 1, firstLength);
-				char ch22 = default;
+				char lastFirstCh = default;
 				for (var j = from; j <= to; j++)
 				{
 					var firstJ = first[j - 1];
@@ -87,14 +87,14 @@ namespace LorsaRix.MelveRio
 					var newVal = Math.Min(
 						Math.Min(currentRow[j - 1] + 1, previousRow[j] + 1), previousRow[j - 1] + cost
 					);
-					if (firstJ == ch12 && secondI == ch22)
+					if (firstJ == lastSecondCh && secondI == lastFirstCh)
 					{
 						newVal = Math.Min(newVal, transpositionRow[j - 2] + cost);
 					}
 					currentRow[j] = newVal;
-					ch22 = firstJ;
+					lastFirstCh = firstJ;
 				}
-				ch12 = secondI;
+				lastSecondCh = secondI;
 				var tmp = transpositionRow;
 				transpositionRow = previousRow;
 				previousRow = currentRow;
