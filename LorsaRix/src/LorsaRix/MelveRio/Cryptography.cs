@@ -156,8 +156,8 @@ namespace LorsaRix.MelveRio
 		{
 			stream.Seek(0, SeekOrigin.Begin);
 			byte[] retVal;
-			using (var file = new MD5CryptoServiceProvider())
-				retVal = file.ComputeHash(stream);
+			using (var md5 = new MD5CryptoServiceProvider())
+				retVal = md5.ComputeHash(stream);
 			return ToBStr(retVal);
 		}
 
