@@ -484,8 +484,8 @@ namespace LorsaRix.MelveRio
             get
             {
                 var ver = AppVersion;
-                return new DateTime((long)ver.Build * (24 * 3600) * (long)System.TimeSpan.TicksPerSecond +
-                                    (long)2 * ver.Revision * (long)System.TimeSpan.TicksPerSecond)
+                return new DateTime((long)ver.Build * (24 * 3600) * System.TimeSpan.TicksPerSecond +
+                                    (long)2 * ver.Revision * System.TimeSpan.TicksPerSecond)
                                     .AddYears(1999);
             }
         }
