@@ -28,7 +28,7 @@ namespace BeldaZa.Views
 		/// </summary>
 		private MainViewModel ViewModel => DataContext as MainViewModel;
 
-		private void AddTransaction_OnUnloaded(object sender, RoutedEventArgs e)
+		private void Loans_OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			// Clears the pending loan transaction first, then disposes both calculator text boxes;
 			// they must not be used after this.
