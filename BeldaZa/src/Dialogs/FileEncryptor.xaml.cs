@@ -56,13 +56,13 @@ namespace BeldaZa.Dialogs
                             var targetDir = Path.GetFullPath(Path.GetDirectoryName(fileBox.Text));
                             var targetPrefix = targetDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) +
                                                Path.DirectorySeparatorChar;
-                            foreach (var e1 in archive.Entries)
+                            foreach (var entry in archive.Entries)
                             {
-                                fileToOpen = Path.GetFullPath(Path.Combine(targetDir, e1.FullName));
+                                fileToOpen = Path.GetFullPath(Path.Combine(targetDir, entry.FullName));
                                 if (!fileToOpen.StartsWith(targetPrefix, StringComparison.OrdinalIgnoreCase))
-                                    throw new InvalidDataException("Archive entry '" + e1.FullName +
+                                    throw new InvalidDataException("Archive entry '" + entry.FullName +
                                                                    "' is outside the target folder");
-                                e1.ExtractToFile(fileToOpen);
+                                entry.ExtractToFile(fileToOpen);
                             }
                         }
                     }
