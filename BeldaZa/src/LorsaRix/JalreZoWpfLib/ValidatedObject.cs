@@ -49,7 +49,7 @@ namespace LorsaRix.JalreZoWpfLib
         /// </summary>
         protected bool Set<T>(T value, [CallerMemberName] string propertyName = null)
         {
-            if (!base.Set(value, (EqualityChecker<T>)null, propertyName))
+            if (!base.Set(value, null, propertyName))
                 return false;
             ValidateProperty(propertyName, value, true);
             return true;
