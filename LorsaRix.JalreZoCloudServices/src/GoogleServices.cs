@@ -269,20 +269,20 @@ namespace LorsaRix.JalreZoCloudServices
         {
             CalendarService calendarService = await GetCalendarService();
             List<CommonEvent> eventList = new List<CommonEvent>();
-            Google.Apis.Calendar.v3.EventsResource.ListRequest gelr = calendarService.Events.List(calendarId);
-            gelr.PageToken = null;
+            Google.Apis.Calendar.v3.EventsResource.ListRequest eventListRequest = calendarService.Events.List(calendarId);
+            eventListRequest.PageToken = null;
             CalendarData.Events response;
             do
             {
-                response = await gelr.ExecuteAsync();
+                response = await eventListRequest.ExecuteAsync();
                 foreach (CalendarData.Event ge in response.Items)
                 {
                     eventList.Add(CommonConverters.FromCloud(ge));
                 }
 
-                gelr.PageToken = response.NextPageToken;
+                eventListRequest.PageToken = response.NextPageToken;
             }
-            while (!string.IsNullOrEmpty(gelr.PageToken));
+            while (!string.IsNullOrEmpty(eventListRequest.PageToken));
 
             return eventList;
         }
