@@ -19,8 +19,8 @@ namespace LorsaRix.JalreZoCloudServices
         /// Replaces a leading plus with the international "00" prefix, so "+44 20" becomes "004420"
         /// once non-digits are stripped.
         /// </summary>
-        private static readonly Regex phoneRegex1 = new Regex("^\\+");
-        private static readonly Regex phoneRegex2 = new Regex("\\D");
+        private static readonly Regex leadingPlusRegex = new Regex("^\\+");
+        private static readonly Regex nonDigitRegex = new Regex("\\D");
         private static readonly Regex googlePlusUrl = new Regex(@"https?://plus.google.com/\d+", RegexOptions.IgnoreCase);
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace LorsaRix.JalreZoCloudServices
             if (string.IsNullOrEmpty(p)) return "";
             // The plus is swapped for "00" before the non-digits are removed, because stripping
             // first would drop the plus and lose the international prefix.
-            return phoneRegex2.Replace(phoneRegex1.Replace(p, "00"), "");
+            return nonDigitRegex.Replace(leadingPlusRegex.Replace(p, "00"), "");
         }
 
         /// <summary>
@@ -633,7 +633,7 @@ namespace LorsaRix.JalreZoCloudServices
         // From common to cloud, overwrite
         public static GoogleEvent UpdateEvent(this CommonEvent ce, GoogleEvent ge, bool setCreationDate = false)
         {
-            var tParser = new TimezoneMap();
+            var timezoneMap = new TimezoneMap();
             ge.Summary = ce.Name;
             ge.Description = ce.Obs;
             ge.Updated = ce.ChangeDate;
@@ -659,7 +659,7 @@ namespace LorsaRix.JalreZoCloudServices
                 ge.End.DateTime = ce.EndDate;
                 // The event's zone comes from the machine's local zone, mapped from its Windows
                 // id to IANA with the "001" default territory (an IANA id off Windows is kept).
-                ge.Start.TimeZone = ge.End.TimeZone = tParser.WindowsToIana(TimeZoneInfo.Local.Id, "001");
+                ge.Start.TimeZone = ge.End.TimeZone = timezoneMap.WindowsToIana(TimeZoneInfo.Local.Id, "001");
                 ge.Start.Date = ge.End.Date = null;
             }
             ge.Recurrence = null;
