@@ -104,9 +104,9 @@ namespace LorsaRix.JalreZoCloudServices
             foreach (var acct in accounts)
                 await identityClientApp.RemoveAsync(acct);
 
-            var cacheFileName = Path.Combine(_cacheDir, MicrosoftServices.cacheFileName);
-            if (File.Exists(cacheFileName))
-                File.Delete(cacheFileName);
+            var cacheFilePath = Path.Combine(_cacheDir, cacheFileName);
+            if (File.Exists(cacheFilePath))
+                File.Delete(cacheFilePath);
 
             graphClient = null;
             tokenForUser = null;
@@ -264,14 +264,14 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 // Path, ChildCount and LastModifiedTime assume the item is a folder with a parent
                 // and a timestamp; a file or the root would make these dereferences fail.
-                var x = await Client.Me.Drive.Root.ItemWithPath(path).Request().GetAsync();
+                var item = await Client.Me.Drive.Root.ItemWithPath(path).Request().GetAsync();
                 return new CommonFolderInfo
                 {
-                    Id = x.Id,
-                    Name = x.Name,
-                    Path = x.ParentReference.Path + "/" + x.Name,
-                    ChildCount = x.Folder.ChildCount.Value,
-                    LastModifiedTime = x.LastModifiedDateTime.Value
+                    Id = item.Id,
+                    Name = item.Name,
+                    Path = item.ParentReference.Path + "/" + item.Name,
+                    ChildCount = item.Folder.ChildCount.Value,
+                    LastModifiedTime = item.LastModifiedDateTime.Value
                 };
             }
             catch (ServiceException x)
@@ -289,16 +289,16 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 // Reads through Client.Drive rather than Client.Me.Drive; Sha1Hash assumes the
                 // item is a file.
-                var x = await Client.Drive.Root.ItemWithPath(path).Request().GetAsync();
+                var item = await Client.Drive.Root.ItemWithPath(path).Request().GetAsync();
                 return new CommonFileInfo
                 {
-                    Id = x.Id,
-                    Name = x.Name,
+                    Id = item.Id,
+                    Name = item.Name,
                     Path = path,
-                    Size = x.Size.Value,
-                    LastModifiedTime = x.LastModifiedDateTime.Value,
-                    Sha1Hash = x.File.Hashes.Sha1Hash,
-                    ShareLink = x.WebUrl
+                    Size = item.Size.Value,
+                    LastModifiedTime = item.LastModifiedDateTime.Value,
+                    Sha1Hash = item.File.Hashes.Sha1Hash,
+                    ShareLink = item.WebUrl
                 };
             }
             catch (ServiceException x)
