@@ -419,8 +419,8 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 Id = gf.Id,
                 Path = gf.Name,
-                Created = gf.CreatedTime.HasValue ? (DateTimeOffset?)gf.CreatedTime.Value : null,
-                Updated = gf.ModifiedTime.HasValue ? (DateTimeOffset?)gf.ModifiedTime.Value : null
+                Created = gf.CreatedTime.HasValue ? gf.CreatedTime.Value : null,
+                Updated = gf.ModifiedTime.HasValue ? gf.ModifiedTime.Value : null
             };
 
             return result;
@@ -463,8 +463,8 @@ namespace LorsaRix.JalreZoCloudServices
             {
                 Id = gf.Id,
                 Path = gf.Name,
-                Created = gf.CreatedTime.HasValue ? (DateTimeOffset?)gf.CreatedTime.Value : null,
-                Updated = gf.ModifiedTime.HasValue ? (DateTimeOffset?)gf.ModifiedTime.Value : null,
+                Created = gf.CreatedTime.HasValue ? gf.CreatedTime.Value : null,
+                Updated = gf.ModifiedTime.HasValue ? gf.ModifiedTime.Value : null,
                 Size = gf.Size
             };
 

@@ -34,13 +34,13 @@ namespace LorsaRix.JalreZoCloudServices
         /// whichever instance built it first; SignOut clears it so the next use builds a fresh one.
         /// </summary>
         public GraphServiceClient Client => graphClient ?? (graphClient = new GraphServiceClient(GraphServiceClientBaseUrl, new DelegateAuthenticationProvider(
-                new AuthenticateRequestAsyncDelegate(async requestMessage =>
+                async requestMessage =>
                 {
                     // Runs before every Graph request, so each call gets a token from the cache
                     // or, if none is valid, an interactive sign-in.
                     var token = await GetTokenForUserAsync();
                     requestMessage.Headers.Authorization = new AuthenticationHeaderValue(Bearer, token);
-                }))));
+                })));
 
         // Constructor
         public MicrosoftServices(ClientInfo<CloudType> clientInfo, ServiceTypes serviceTypes) : base(clientInfo, serviceTypes)
