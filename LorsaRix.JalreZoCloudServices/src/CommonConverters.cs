@@ -63,8 +63,7 @@ namespace LorsaRix.JalreZoCloudServices
             // The primary address supplies every address field, so street and city always come
             // from the same entry.
             var prefAddr = gc.Addresses?.FirstOrDefault(x => x.Metadata.Primary == true);
-            CommonContact cc;
-            cc = new CommonContact
+            var cc = new CommonContact
             {
                 Id = gc.ResourceName,
                 Fname = gc.Names?.FirstOrDefault(x => x.Metadata.Primary == true)?.GivenName,
@@ -604,7 +603,7 @@ namespace LorsaRix.JalreZoCloudServices
         {
             if (me == null) return null;
             var rParser = new CalendarRecurrenceParser();
-            var ce = new CommonEvent
+            return new CommonEvent
             {
                 Id = me.Id,
                 StartDate = DateTime.Parse(me.Start.DateTime),
@@ -621,7 +620,6 @@ namespace LorsaRix.JalreZoCloudServices
                 Frequency = rParser.Parse(me.Recurrence?.Pattern),
                 EndDate = DateTime.Parse(me.End.DateTime)
             };
-            return ce;
         }
 
         // From common to cloud

@@ -14,7 +14,7 @@ namespace LorsaRix.JalreZoCloudServices
         {
             byte[] bytes = System.IO.File.ReadAllBytes(path);
             string mtype = MimeTypes.GetMimeType(path);
-            var retVal = new Microsoft.Graph.FileAttachment
+            return new Microsoft.Graph.FileAttachment
             {
                 ODataType = "#microsoft.graph.fileAttachment",
                 ContentBytes = bytes,
@@ -22,7 +22,6 @@ namespace LorsaRix.JalreZoCloudServices
                 ContentId = id ?? MimeKit.Utils.MimeUtils.GenerateMessageId(),
                 Name = System.IO.Path.GetFileName(path)
             };
-            return retVal;
         }
 
         /// <summary>The address's non-empty parts joined by ", "; null when all are empty.</summary>

@@ -415,15 +415,13 @@ namespace LorsaRix.JalreZoCloudServices
                 return null;
             }
 
-            CommonFolderInfo result = new CommonFolderInfo
+            return new CommonFolderInfo
             {
                 Id = gf.Id,
                 Path = gf.Name,
                 Created = gf.CreatedTime.HasValue ? gf.CreatedTime.Value : null,
                 Updated = gf.ModifiedTime.HasValue ? gf.ModifiedTime.Value : null
             };
-
-            return result;
         }
 
         /// <summary>
@@ -459,7 +457,7 @@ namespace LorsaRix.JalreZoCloudServices
                 return null;
             }
 
-            CommonFileInfo result = new CommonFileInfo
+            return new CommonFileInfo
             {
                 Id = gf.Id,
                 Path = gf.Name,
@@ -467,8 +465,6 @@ namespace LorsaRix.JalreZoCloudServices
                 Updated = gf.ModifiedTime.HasValue ? gf.ModifiedTime.Value : null,
                 Size = gf.Size
             };
-
-            return result;
         }
 
         public override async Task<List<ItemInfo>> ListRoot()
